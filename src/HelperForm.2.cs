@@ -14,11 +14,9 @@ namespace ElneTor
     using System.Windows.Forms;
     using ElneTor.Entities;
     using ElneTor.Utils;
-    using ElneTor.Utils.DeleUtils;
+    using static ElneTor.Utils.DeleUtils;
     using ElneTor.Views;
     using Ionic.Zip;
-    using Tamir.SharpSSH.jsch;
-    using WinSCP;
     using Amib.Threading;
 
     #endregion
@@ -106,7 +104,7 @@ namespace ElneTor
 
                                 // 获取秒传信息
                                 string ret = string.Empty;
-                                if (WebUtil.WebMessageEx(secTransferUrl, panel.UcTaskInfo.CookieInfo, out ret, out errMsg, "GET") != 0)
+                                if (WebUtil.WebMessageEx(secTransferUrl, panel.UcTaskInfo.CookieInfo, ref ret, ref errMsg, "GET") != 0)
                                 {
                                     InfoLog.write("获取秒传信息失败," + secTransferUrl + " " + errMsg);
                                 }
@@ -122,7 +120,7 @@ namespace ElneTor
                                         // 序列化
                                         object serReturnValue = null;
                                         SecTransferInfo info = null;
-                                        if (SerializeUtils.Serialize(ret, typeof(SecTransferInfo), out serReturnValue, out errMsg) != 0)
+                                        if (SerializeUtils.Serialize(ret, typeof(SecTransferInfo), ref serReturnValue, ref errMsg) != 0)
                                         {
                                             InfoLog.write("序列化json出错," + ret + " " + errMsg);
                                         }
@@ -258,7 +256,7 @@ namespace ElneTor
                                 object serReturnValue = null;
                                 TaskStringEx sers = null;
                                 // 如果序列化任务信息出错
-                                if (SerializeUtils.Serialize(resourceList, typeof(TaskStringEx), out serReturnValue, out errMsg) != 0)
+                                if (SerializeUtils.Serialize(resourceList, typeof(TaskStringEx), ref serReturnValue, ref errMsg) != 0)
                                 {
                                     throw new Exception("序列化ResourceList信息出错: " + errMsg);
                                 }
@@ -307,7 +305,7 @@ namespace ElneTor
 
                                     string outPutStr = String.Empty;
                                     // 第一次肯定没有授权信息,我们要通过接口获取
-                                    if (WebUtil.GetOssInfo(ossInfourl, panel.UcTaskInfo.CookieInfo, out outPutStr, out errMsg) != 0)
+                                    if (WebUtil.GetOssInfo(ossInfourl, panel.UcTaskInfo.CookieInfo, ref outPutStr, ref errMsg) != 0)
                                     {
                                         // 这一步不应该失败,因此 如果错误,那么会是很严重的错误
                                         panel.ErrMsg = "获取云存储信息失败！";
@@ -373,7 +371,7 @@ namespace ElneTor
                                         while (index <= Config.RetryMaxTimes)
                                         {
                                             // 上传文件信息
-                                            if (ds.uploadFile(ref panel, panel.UcTaskInfo.LocalFile, panel.UcTaskInfo.RemoteFile, out errMsg, string.Empty, string.Empty))
+                                            if (ds.uploadFile(ref panel, panel.UcTaskInfo.LocalFile, panel.UcTaskInfo.RemoteFile, ref errMsg, string.Empty, string.Empty))
                                             {
 
                                                 panel.UcTaskInfo.StatusId = HelperConfig.FinishedStatusId;
@@ -436,7 +434,7 @@ namespace ElneTor
                                         while (true)
                                         {
                                             // 上传文件信息
-                                            if (ds.uploadFile(ref panel, panel.UcTaskInfo.LocalFile, panel.UcTaskInfo.RemoteFile, out errMsg))
+                                            if (ds.uploadFile(ref panel, panel.UcTaskInfo.LocalFile, panel.UcTaskInfo.RemoteFile, ref errMsg))
                                             {
                                                 panel.UcTaskInfo.StatusId = HelperConfig.FinishedStatusId;
                                                 break;
@@ -490,7 +488,7 @@ namespace ElneTor
                                             }
 
                                             // 上传文件信息
-                                            if (ds.uploadLargeFileByThread(ref panel, out errMsg))
+                                            if (ds.uploadLargeFileByThread(ref panel, ref errMsg))
                                             {
                                                 // This path does not set the finished status itself.
                                                 // The completion checks after the transfer decide
@@ -551,7 +549,7 @@ namespace ElneTor
                                             }
 
                                             // 上传文件信息
-                                            if (ds.uploadLargeFileByThread(ref panel, out errMsg))
+                                            if (ds.uploadLargeFileByThread(ref panel, ref errMsg))
                                             {
                                                 if (panel.UcTaskInfo.StatusId == HelperConfig.PausingStatusId)
                                                 {
@@ -615,7 +613,7 @@ namespace ElneTor
                             {
                                 FtpHelper helper = new FtpHelper();
                                 helper.UpdateTaskInfo = new UpdateTaskInfo(UpdateTaskInfo);
-                                if (!(helper.Upload(panel, out errMsg)))
+                                if (!(helper.Upload(panel, ref errMsg)))
                                 {
                                     // 发生错误
                                     panel.ErrMsg = errMsg;
@@ -672,7 +670,7 @@ namespace ElneTor
                         // The report is then queued in StatusInfos and EventDealingWithStatus is
                         // signalled so it can be sent later, and InfoCommited records whether it
                         // also reached the local database.
-                        int statusRet = WebUtil.UpdateTaskStatusEx(panel.UcTaskInfo, out strMessage, out errMsg, "post");
+                        int statusRet = WebUtil.UpdateTaskStatusEx(panel.UcTaskInfo, ref strMessage, ref errMsg, "post");
                         if (statusRet != 0)
                         {
                             TaskStatusInfo info = new TaskStatusInfo();
@@ -727,7 +725,7 @@ namespace ElneTor
                         panel.UcTaskInfo.StatusId = HelperConfig.FinishedStatusId;
 
 
-                        if (WebUtil.UpdateTaskStatusEx(panel.UcTaskInfo, out strMessage, out errMsg, "post") != 0)
+                        if (WebUtil.UpdateTaskStatusEx(panel.UcTaskInfo, ref strMessage, ref errMsg, "post") != 0)
                         {
                             TaskStatusInfo info = new TaskStatusInfo();
                             info.Content = strMessage;
@@ -805,7 +803,7 @@ namespace ElneTor
                         // threads share the same database file.
                         if (panel.UcTaskInfo != null)
                         {
-                            UpdateTaskInfo(this.DbPath, panel.UcTaskInfo, out errMsg);
+                            UpdateTaskInfo(this.DbPath, panel.UcTaskInfo, ref errMsg);
                         }
                     }
                 }

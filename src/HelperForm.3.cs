@@ -5,12 +5,9 @@ using ElneTor.Views;
 using System.IO;
 using ElneTor.Entities;
 using ElneTor.Utils;
-using ElneTor.Delegate;
 using System.Web;
 using ElneTor.Properties;
-using ElneTor.WebServices;
 using Amib.Threading;
-using ElneTor.Db;
 
 namespace ElneTor
 {

@@ -8,7 +8,6 @@ namespace ElneTor
     using System.Drawing;
     using System.IO;
     using System.Windows.Forms;
-    using System.Windows.Forms.PowerPacks;
     using Amib.Threading;
 
     public partial class HelperForm : Form

@@ -3,16 +3,11 @@ using System.Text;
 using System.Web;
 using System.Windows.Forms;
 using ElneTor.Entities;
-using ElneTor.Main;
-using ElneTor.Resources;
 using ElneTor.Utils;
-using ElneTor.Utils.DeleUtils;
-using ElneTor.WebService;
+using static ElneTor.Utils.DeleUtils;
 using Amib.Threading;
-using ElneTor.Utils.FileUtil;
 using System.Data.SQLite;
 using System.Linq;
-using ElneTor.Utils.DataContractJsonSerializerUtil;
 
 namespace ElneTor
 {
@@ -191,7 +186,7 @@ namespace ElneTor
                                 ErrorCodeInfo.ErrorGetSftpInfoUrlFailed, errorMessage), true);
                             throw new Exception("获取局域存储信息失败: " + errorMessage);
                         }
-                        string decrypt = AESEncode.Decrypt(encodedUploadInfo, "");
+                        string decrypt = AESEncode.Decrypt(encodedUploadInfo, "YOUR-16-CHAR-KEY");
                         UploadInfo uploadInfo = null;
                         if (SerializeUtils.Serialize(decrypt, typeof(UploadInfo), ref obj, ref errorMessage) != 0)
                         {

@@ -649,7 +649,7 @@ namespace ElneTor
                             string userInfoPasswd = string.Empty;
                             // The local server details come from the encrypted user info,
                             // decrypted and then parsed as JSON.
-                            userInfoPasswd = AESEncode.Decrypt(task.UserInfoCrypted, "<AES_KEY_PLACEHOLDER>");
+                            userInfoPasswd = AESEncode.Decrypt(task.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                             UploadInfo uploadInfo = null;
                             if (SerializeUtils.Serialize(userInfoPasswd, typeof(UploadInfo), ref ossInfoObj, ref errMsg) != 0)
                             {

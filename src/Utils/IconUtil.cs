@@ -33,11 +33,7 @@ namespace ElneTor.Utils
 
         public static Icon GetFileIcon(string p_Path)
         {
-            SHFILEINFO _SHFILEINFO = new SHFILEINFO();
-            IntPtr _IconIntPtr = SHGetFileInfo(p_Path, 0, ref _SHFILEINFO, (uint)Marshal.SizeOf(_SHFILEINFO), (uint)(SHGFI.SHGFI_ICON | SHGFI.SHGFI_USEFILEATTRIBUTES));
-            if (_IconIntPtr.Equals(IntPtr.Zero)) return null;
-            Icon _Icon = System.Drawing.Icon.FromHandle(_SHFILEINFO.hIcon);
-            return _Icon;
+            return System.Drawing.Icon.ExtractAssociatedIcon(p_Path);
         }
 
         public static Icon GetDirectoryIcon()

@@ -72,10 +72,7 @@ namespace ElneTor.Views
             // 
             // imageList1
             // 
-            this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
             this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
-            this.imageList1.Images.SetKeyName(0, "上传下载助手logo.png");
-            this.imageList1.Images.SetKeyName(1, "taskimage.png");
             // 
             // comboBox1
             // 

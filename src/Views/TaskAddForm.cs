@@ -234,8 +234,8 @@ namespace ElneTor.Views
                             item.Tag = fileName;
                             // This remembers the folder of the last file added, so it can be
                             // stored as LastChooseDir after the loop.
-                            dir = fileName.Substring(0, fileName.LastIndexOf("\\"));
-                            var shortName = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                            dir = Path.GetDirectoryName(fileName);
+                            var shortName = Path.GetFileName(fileName);
                             var icon = IconUtil.GetFileIcon(fileName);
                             if (icon != null && !string.IsNullOrEmpty(shortName))
                             {
@@ -549,8 +549,8 @@ namespace ElneTor.Views
                         }
                         ListViewItem item = new ListViewItem();
                         item.Tag = s;
-                        dir = s.Substring(0, s.LastIndexOf("\\"));
-                        var shortName = s.Substring(s.LastIndexOf("\\") + 1);
+                        dir = Path.GetDirectoryName(s);
+                        var shortName = Path.GetFileName(s);
                         var icon = IconUtil.GetFileIcon(s);
                         if (icon != null && !string.IsNullOrEmpty(shortName))
                         {
@@ -725,8 +725,8 @@ namespace ElneTor.Views
                 foreach (ListViewItem item in listView.Items)
                 {
                     var fileName = (item.Tag as string);
-                    dir = fileName.Substring(0, fileName.LastIndexOf("\\"));
-                    shortName = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                    dir = Path.GetDirectoryName(fileName);
+                    shortName = Path.GetFileName(fileName);
                     var icon = IconUtil.GetFileIcon(fileName);
                     if (icon != null && !string.IsNullOrEmpty(shortName))
                     {

@@ -1,0 +1,8 @@
+namespace ElneTor.Entities
+{
+    public enum EnumMouseEventType
+    {
+        Click,
+        DoubleClick
+    }
+}

@@ -188,13 +188,13 @@ namespace ElneTor
         private static bool IsPathInsideFolder(string folder, string path)
         {
             string baseFull = Path.GetFullPath(folder);
-            if (!baseFull.EndsWith("\\"))
+            if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                baseFull += "\\";
+                baseFull += Path.DirectorySeparatorChar;
             }
             string full = Path.GetFullPath(path);
             // GetFullPath resolves "..", so "D:\dl\pkg\..\x.mp4" becomes "D:\dl\x.mp4" and fails
-            // the prefix "D:\dl\pkg\". The added trailing backslash keeps "D:\dl\pkg2\x" from
+            // the prefix "D:\dl\pkg\". The added trailing separator keeps "D:\dl\pkg2\x" from
             // matching "D:\dl\pkg". The length test rejects a path equal to the folder itself.
             // Case is ignored to match Windows path rules.
             return full.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase) && full.Length > baseFull.Length;

@@ -2060,7 +2060,7 @@ namespace ElneTor.Utils
                         }
                     }
                 }
-                while (!ret1);
+                while (!ret1 && taskPanel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId);
 
 
                 if (ret1)

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ElneTor;
 
@@ -19,7 +21,7 @@ namespace ElneTor.Tests
         public bool Started;
         private readonly Thread ui;
 
-        public HelperHost(string dir = null, Dictionary<string, string> config = null, string[] args = null)
+        public HelperHost(string dir = null, Dictionary<string, string> config = null, string[] args = null, Action<HelperForm> beforeStart = null)
         {
             Dir = dir ?? NewDir();
             Directory.CreateDirectory(Path.Combine(Dir, "download"));
@@ -50,6 +52,10 @@ namespace ElneTor.Tests
                     foreach (KeyValuePair<string, string> row in rows)
                     {
                         Form.UpdateHelperConfig(Form.DbPath, row.Key, row.Value, ref err);
+                    }
+                    if (beforeStart != null)
+                    {
+                        beforeStart(Form);
                     }
                     Started = Form.Start(args ?? new string[0]);
                     if (!Started)
@@ -95,14 +101,68 @@ namespace ElneTor.Tests
         /// <summary>Reads a private field of the form.</summary>
         public T Field<T>(string name)
         {
-            return (T)typeof(HelperForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Form);
+            return FieldOf<T>(Form, name);
         }
 
         /// <summary>Calls a private handler or method of the form on its UI thread.</summary>
         public object Call(string name, params object[] args)
         {
-            MethodInfo method = typeof(HelperForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            return Ui(() => method.Invoke(Form, args));
+            return Ui(() => CallOn(Form, name, args));
+        }
+
+        /// <summary>Calls a private method of any object (on the calling thread).</summary>
+        public static object CallOn(object target, string name, params object[] args)
+        {
+            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        /// <summary>Reads a private field of any object.</summary>
+        public static T FieldOf<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+
+        /// <summary>Waits (up to the timeout, in seconds) until the condition holds.</summary>
+        public static void WaitFor(Func<bool> condition, int seconds, string what)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException("waited in vain for " + what);
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
+        /// On a thread of its own, waits for a window whose type is named typeName (a dialog the
+        /// helper shows, MessageBoxForm for a message box) and acts on it on the UI thread.
+        /// </summary>
+        public Task Answer(string typeName, Action<Form> act)
+        {
+            return Task.Run(() =>
+            {
+                Form found = null;
+                WaitFor(() => (found = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible))) != null, 30, typeName);
+                Ui(() => act(found));
+            });
+        }
+
+        /// <summary>All the text a dialog holds: its title, its controls' texts and its string fields.</summary>
+        public static string TextOf(Form dialog)
+        {
+            return dialog.Text + string.Join("|", dialog.Controls.Cast<Control>().Select(c => c.Text))
+                + string.Join("|", dialog.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(dialog)));
+        }
+
+        /// <summary>Clicks the button with this text on a dialog.</summary>
+        public static void Click(Form dialog, string text)
+        {
+            dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>()))
+                .OfType<Button>().First(b => b.Text == text).PerformClick();
         }
 
         public void Dispose()

@@ -105,10 +105,15 @@ namespace ElneTor
                 //已有助手在运行: 把任务交给它
                 try
                 {
-                    udpReceiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, Config.UdpPort));
+                    //端口不允许共用,已被占用说明已有助手在运行
+                    udpReceiver = new UdpClient();
+                    udpReceiver.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                    udpReceiver.Client.Bind(new IPEndPoint(IPAddress.Loopback, Config.UdpPort));
                 }
                 catch (SocketException)
                 {
+                    udpReceiver.Close();
+                    udpReceiver = null;
                     if (startArgs.Length > 0)
                     {
                         using (UdpClient sender = new UdpClient())

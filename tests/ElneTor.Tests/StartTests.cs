@@ -1,4 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using ElneTor.Views;
 using System.Data.SQLite;
 using System.Windows.Forms;
 using ElneTor.Entities;
@@ -44,6 +49,30 @@ namespace ElneTor.Tests
             {
                 Assert.Equal("上传记录(1)", host.Ui(() => host.Field<TabPage>("tabPage3").Text));
                 Assert.Equal("正在上传", host.Ui(() => host.Field<TabPage>("tabPage1").Text));
+            }
+        }
+    
+
+        [Fact]
+        public void ASecondStartHandsItsLinkToTheRunningHelper()
+        {
+            string link = "dsud://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
+                "{\"uploadOrDownload\":false,\"file_name\":\"hand.bin\",\"localFile\":\"http://127.0.0.1:9/hand.bin\",\"type\":\"1\"}")) + "/";
+            using (HelperHost host = new HelperHost())
+            {
+                bool started = true;
+                Thread second = new Thread(() =>
+                {
+                    HelperForm other = new HelperForm();
+                    other.DbPath = host.Form.DbPath;
+                    started = other.Start(new[] { link });
+                    other.Dispose();
+                });
+                second.Start();
+                second.Join();
+                Assert.False(started);
+                HelperHost.WaitFor(() => host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").Any(p => p.UcTaskInfo.TaskFileName == "hand.bin")), 20, "the handed task");
+                Assert.Equal(1, host.Ui(() => host.Field<TabControl>("tabControl1").SelectedIndex));
             }
         }
     }

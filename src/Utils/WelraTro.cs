@@ -930,6 +930,8 @@ namespace ElneTor.Utils
             }
 
             request.Date = DateTime.Parse(signatureTime);
+            // 没有请求体: 写明长度0(Mono不会自行发送Content-Length)
+            request.ContentLength = 0;
             request.Headers.Add("Authorization:OSS " + this.OSSAccessKeyId + ":" + signature);
 
             HttpWebResponse response = null;

@@ -20,6 +20,7 @@ namespace ElneTor.Tests
         public HelperForm Form;
         public bool Started;
         private readonly Thread ui;
+        private readonly HashSet<Form> answered = new HashSet<Form>();
 
         public HelperHost(string dir = null, Dictionary<string, string> config = null, string[] args = null, Action<HelperForm> beforeStart = null)
         {
@@ -75,7 +76,7 @@ namespace ElneTor.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
-            if (!ready.WaitOne(30000) || error != null)
+            if (!ready.WaitOne(30000) || error != null || !Started)
             {
                 throw new Exception("the helper did not start", error);
             }
@@ -145,7 +146,11 @@ namespace ElneTor.Tests
             return Task.Run(() =>
             {
                 Form found = null;
-                WaitFor(() => (found = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible))) != null, 30, typeName);
+                WaitFor(() => (found = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible && !answered.Contains(f)))) != null, 30, typeName);
+                lock (answered)
+                {
+                    answered.Add(found);
+                }
                 Ui(() => act(found));
             });
         }
@@ -153,7 +158,7 @@ namespace ElneTor.Tests
         /// <summary>All the text a dialog holds: its title, its controls' texts and its string fields.</summary>
         public static string TextOf(Form dialog)
         {
-            return dialog.Text + string.Join("|", dialog.Controls.Cast<Control>().Select(c => c.Text))
+            return dialog.Text + string.Join("|", All(dialog).Select(c => c.Text))
                 + string.Join("|", dialog.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                     .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(dialog)));
         }
@@ -161,8 +166,12 @@ namespace ElneTor.Tests
         /// <summary>Clicks the button with this text on a dialog.</summary>
         public static void Click(Form dialog, string text)
         {
-            dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>()))
-                .OfType<Button>().First(b => b.Text == text).PerformClick();
+            All(dialog).OfType<Button>().First(b => b.Text == text).PerformClick();
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         public void Dispose()

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using ElneTor.StandIn;
+using Xunit;
+
+namespace ElneTor.Tests
+{
+    /// <summary>
+    /// The web back end and object storage stand-in, started once for all tests on a free port.
+    /// Object storage needs "127.0.0.1 bkt.oss.localtest" in /etc/hosts (.ci/run adds it).
+    /// </summary>
+    public sealed class StandIn : IDisposable
+    {
+        public const string BucketHost = "bkt.oss.localtest";
+        public readonly StandInServer Server;
+        public readonly string Url;
+
+        public StandIn()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Server = new StandInServer(port, HelperHost.NewDir(), BucketHost,
+                "127.0.0.1:2121:elnetor:elnetor-pass", "127.0.0.1:2222:elnetor:elnetor-pass");
+            Server.Start();
+            Url = "http://127.0.0.1:" + port;
+        }
+
+        /// <summary>Puts a file of random bytes under the served files folder.</summary>
+        public byte[] Serve(string relativePath, int size)
+        {
+            byte[] data = new byte[size];
+            new Random(size).NextBytes(data);
+            string path = Path.Combine(Server.Root, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, data);
+            return data;
+        }
+
+        /// <summary>A dsud:// link holding this JSON, as a web page makes it.</summary>
+        public static string Link(string json)
+        {
+            return "dsud://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)) + "/";
+        }
+
+        /// <summary>An upload link; oss chooses object storage, else the ftp/sftp info named.</summary>
+        public string UploadLink(bool oss, string lanInfo = "ftpinfo")
+        {
+            return Link("{\"filter\":[{\"disc\":\"数据文件\",\"content\":\"*.bin,txt\"}],\"ossCloudOrSftp\":" + (oss ? "true" : "false")
+                + ",\"uploadOrDownload\":true,\"confirmUploadInfo\":\"" + Url + "/confirmUploadInfo\",\"upload\":\"" + Url + "/upload\""
+                + ",\"cookieJson\":{\"person_id\":\"7\",\"identity_id\":\"5\",\"person_name\":\"张老师\",\"token\":\"t0k\"}"
+                + ",\"ossInfoUrl\":\"" + Url + "/ossinfo\",\"ossServer\":\"http://" + BucketHost + ":" + Server.Port + "/\""
+                + ",\"sftpInfoUrl\":\"" + Url + "/" + lanInfo + "\",\"secTranster\":\"" + Url + "/secTransfer?md5=\""
+                + ",\"type\":\"2\",\"upload_type\":\"1\",\"obj_id_int\":\"900\"}");
+        }
+
+        /// <summary>A download link of one served file, or of a bag when objId is given.</summary>
+        public string DownloadLink(string fileName, string objId = null)
+        {
+            return Link("{\"uploadOrDownload\":false,\"ossCloudOrSftp\":false,\"file_name\":\"" + fileName + "\""
+                + ",\"localFile\":\"" + (objId == null ? Url + "/files/" + fileName : Url) + "\""
+                + ",\"url\":\"" + Url + "/bags?obj_id_int\",\"confirmUploadInfo\":\"" + Url + "/paper?res_id_char\""
+                + ",\"upload\":\"" + Url + "/upload\",\"type\":\"1\"" + (objId == null ? "" : ",\"obj_id_int\":\"" + objId + "\"")
+                + ",\"cookieJson\":{\"person_id\":\"7\",\"identity_id\":\"5\",\"person_name\":\"张老师\",\"token\":\"t0k\"}}");
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+        }
+    }
+
+    [CollectionDefinition("stand-in")]
+    public class StandInCollection : ICollectionFixture<StandIn>
+    {
+    }
+}

@@ -445,9 +445,10 @@ namespace ElneTor
             bool finished = taskInfo.StatusId == HelperConfig.FinishedStatusId;
             int tabIndex = (taskInfo.UploadOrDownload ? 0 : 1) + (finished ? 2 : 0);
             UpdateTabLayoutPanel(FlowPanelOfTab(tabIndex), tabIndex);
-            if (!finished)
+            ucPanel.timerShowUpdate.Enabled = !finished;
+            //暂停的任务等用户继续
+            if (!finished && taskInfo.StatusId != HelperConfig.PausedStatusId)
             {
-                ucPanel.timerShowUpdate.Enabled = true;
                 taskInfo.Queueing = true;
                 if (taskInfo.UploadOrDownload)
                 {

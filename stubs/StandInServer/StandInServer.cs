@@ -134,6 +134,7 @@ namespace ElneTor.StandIn
             HttpListenerRequest req = ctx.Request;
             HttpListenerResponse res = ctx.Response;
             int status = 500;
+            string failure = string.Empty;
             try
             {
                 string raw = req.RawUrl;
@@ -149,12 +150,13 @@ namespace ElneTor.StandIn
             catch (Exception e)
             {
                 status = 500;
+                failure = " " + e.GetType().Name + ": " + e.Message;
                 try { Send(res, 500, "text/plain; charset=utf-8", e.GetType().Name + ": " + e.Message); } catch (Exception) { }
             }
             finally
             {
                 try { res.Close(); } catch (Exception) { }
-                lock (Requests) Requests.Add(req.HttpMethod + " " + req.RawUrl + " " + req.Headers["Range"] + " " + status);
+                lock (Requests) Requests.Add(req.HttpMethod + " " + req.RawUrl + " " + req.Headers["Range"] + " " + status + failure);
                 var log = Log;
                 if (log != null) log(req.HttpMethod + " " + req.Headers["Host"] + " " + req.RawUrl + " " + status);
             }

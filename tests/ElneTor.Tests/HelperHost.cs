@@ -11,74 +11,89 @@ using ElneTor;
 namespace ElneTor.Tests
 {
     /// <summary>
-    /// Runs a HelperForm as Program.Main does, on its own UI thread, against a database in a
-    /// folder of its own; the config rows given are written before the start reads them.
+    /// Runs a HelperForm as Program.Main does (Start, then the window with its message loop)
+    /// against a database in a folder of its own; the config rows given are written before the
+    /// start reads them. Mono's X11 driver wants one GUI thread, so every host's window lives on
+    /// one shared UI thread.
     /// </summary>
     public sealed class HelperHost : IDisposable
     {
         public readonly string Dir;
         public HelperForm Form;
         public bool Started;
-        private readonly Thread ui;
         private readonly HashSet<Form> answered = new HashSet<Form>();
+        private static Control marshal;
+
+        /// <summary>The shared UI thread's marshalling control, made on first use.</summary>
+        private static Control Marshal()
+        {
+            lock (answeredAll)
+            {
+                if (marshal == null)
+                {
+                    ManualResetEvent made = new ManualResetEvent(false);
+                    Thread ui = new Thread(() =>
+                    {
+                        marshal = new Control();
+                        marshal.CreateControl();
+                        IntPtr handle = marshal.Handle;
+                        made.Set();
+                        Application.Run();
+                    });
+                    ui.SetApartmentState(ApartmentState.STA);
+                    ui.IsBackground = true;
+                    ui.Start();
+                    made.WaitOne();
+                }
+                return marshal;
+            }
+        }
+
+        private static readonly object answeredAll = new object();
 
         public HelperHost(string dir = null, Dictionary<string, string> config = null, string[] args = null, Action<HelperForm> beforeStart = null)
         {
             Dir = dir ?? NewDir();
             Directory.CreateDirectory(Path.Combine(Dir, "download"));
             ManualResetEvent ready = new ManualResetEvent(false);
-            Exception error = null;
-            ui = new Thread(() =>
+            Marshal().Invoke((Action)(() =>
             {
-                try
+                Form = new HelperForm();
+                Form.DbPath = Path.Combine(Dir, "ElneTor.db");
+                string err = string.Empty;
+                Form.OpenOrCreateDb(Form.DbPath, ref err);
+                Dictionary<string, string> rows = new Dictionary<string, string>
                 {
-                    Form = new HelperForm();
-                    Form.DbPath = Path.Combine(Dir, "ElneTor.db");
-                    string err = string.Empty;
-                    Form.OpenOrCreateDb(Form.DbPath, ref err);
-                    Dictionary<string, string> rows = new Dictionary<string, string>
+                    { "DownloadFileSavePath", Path.Combine(Dir, "download") },
+                    { "UdpPort", "17911" },
+                    { "RetryInterval", "1" },
+                    { "RetryMaxTimes", "1" },
+                };
+                if (config != null)
+                {
+                    foreach (KeyValuePair<string, string> row in config)
                     {
-                        { "DownloadFileSavePath", Path.Combine(Dir, "download") },
-                        { "UdpPort", "17911" },
-                        { "RetryInterval", "1" },
-                        { "RetryMaxTimes", "1" },
-                    };
-                    if (config != null)
-                    {
-                        foreach (KeyValuePair<string, string> row in config)
-                        {
-                            rows[row.Key] = row.Value;
-                        }
+                        rows[row.Key] = row.Value;
                     }
-                    foreach (KeyValuePair<string, string> row in rows)
-                    {
-                        Form.UpdateHelperConfig(Form.DbPath, row.Key, row.Value, ref err);
-                    }
-                    if (beforeStart != null)
-                    {
-                        beforeStart(Form);
-                    }
-                    Started = Form.Start(args ?? new string[0]);
-                    if (!Started)
-                    {
-                        ready.Set();
-                        return;
-                    }
+                }
+                foreach (KeyValuePair<string, string> row in rows)
+                {
+                    Form.UpdateHelperConfig(Form.DbPath, row.Key, row.Value, ref err);
+                }
+                if (beforeStart != null)
+                {
+                    beforeStart(Form);
+                }
+                Started = Form.Start(args ?? new string[0]);
+                if (Started)
+                {
                     Form.Load += (s, e) => ready.Set();
-                    Application.Run(Form);
+                    Form.Show();
                 }
-                catch (Exception e)
-                {
-                    error = e;
-                    ready.Set();
-                }
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
-            if (!ready.WaitOne(30000) || error != null || !Started)
+            }));
+            if (!Started || !ready.WaitOne(30000))
             {
-                throw new Exception("the helper did not start", error);
+                throw new Exception("the helper did not start");
             }
         }
 
@@ -183,7 +198,6 @@ namespace ElneTor.Tests
                     Form.Config.ExitOrMinisize = true;
                     Form.Close();
                 });
-                ui.Join(10000);
             }
         }
     }

@@ -30,6 +30,15 @@ namespace ElneTor.Tests
             Url = "http://127.0.0.1:" + port;
         }
 
+        /// <summary>The requests the stand-in has answered so far.</summary>
+        public System.Collections.Generic.List<string> Requests()
+        {
+            lock (Server.Requests)
+            {
+                return new System.Collections.Generic.List<string>(Server.Requests);
+            }
+        }
+
         /// <summary>Puts a file of random bytes under the served files folder.</summary>
         public byte[] Serve(string relativePath, int size)
         {

@@ -136,7 +136,7 @@ namespace ElneTor.Tests
                 }
                 Assert.Equal(new[] { "1", "2" }, Column(db, "select l_PartNumber from T_OssUploadInfo order by l_PartNumber"));
                 s.Server.FailPartNumber = 0;
-                int before = s.Server.Requests.Count;
+                int before = s.Requests().Count;
                 using (HelperHost host = new HelperHost(dir))
                 {
                     Assert.Equal(HelperConfig.PausedStatusId, Task(host, "large.bin").StatusId);
@@ -145,9 +145,8 @@ namespace ElneTor.Tests
                     Assert.Equal(File.ReadAllBytes(file), Stored(task));
                 }
                 Assert.Single(Column(db, "select distinct l_UploadId from T_OssUploadInfo"));
-                List<string> after = s.Server.Requests.Skip(before).ToList();
-                Assert.DoesNotContain(after, r => r.Contains("?uploads") || r.Contains("partNumber=1&"));
-                Assert.Contains(after, r => r.StartsWith("PUT") && r.Contains("partNumber=3&") && r.EndsWith(" 200"));
+                HelperHost.WaitFor(() => s.Requests().Skip(before).Any(r => r.StartsWith("PUT") && r.Contains("partNumber=3&") && r.EndsWith(" 200")), 10, "the third part");
+                Assert.DoesNotContain(s.Requests().Skip(before), r => r.Contains("?uploads") || r.Contains("partNumber=1&"));
             }
             finally
             {
@@ -180,7 +179,7 @@ namespace ElneTor.Tests
             string held = Path.Combine(s.Server.Root, "objects", "bkt", "down", "Material", "he", "heldfile01.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(held));
             File.Copy(file, held, true);
-            int before = s.Server.Requests.Count;
+            int before = s.Requests().Count;
             using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
             {
                 Pick(host, file).Wait();
@@ -188,7 +187,7 @@ namespace ElneTor.Tests
                 Assert.Equal("heldfile01", task.TaskFileId);
                 HelperHost.WaitFor(() => task.SecTransfered, 10, "the instant upload mark");
             }
-            Assert.DoesNotContain(s.Server.Requests.Skip(before), r => r.StartsWith("PUT"));
+            Assert.DoesNotContain(s.Requests().Skip(before), r => r.StartsWith("PUT"));
         }
 
         [Fact]

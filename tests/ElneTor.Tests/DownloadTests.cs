@@ -124,6 +124,14 @@ namespace ElneTor.Tests
                 Assert.Equal(b, File.ReadAllBytes(Path.Combine(folder, "b.pdf")));
                 Assert.Equal(paper, File.ReadAllBytes(Path.Combine(folder, "test.doc")));
                 Assert.Equal(3UL, task.UDTotal);
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + host.Form.DbPath))
+                {
+                    conn.Open();
+                    using (SQLiteCommand cmd = new SQLiteCommand("select count(*) from T_BagInfo where l_DealMark = '1'", conn))
+                    {
+                        Assert.Equal(3L, (long)cmd.ExecuteScalar());
+                    }
+                }
                 HelperHost.WaitFor(() => s.Requests().Any(r => r.StartsWith("GET /formatted/") && r.EndsWith(" 200")), 10, "the formatted paper request");
             }
         }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Drawing;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Amib.Threading;
@@ -141,6 +143,126 @@ namespace ElneTor.Tests
 
             host.Call("退出EToolStripMenuItem_Click", null, EventArgs.Empty);
             HelperHost.WaitFor(() => host.Form.IsDisposed, 10, "the helper to quit");
+        }
+    }
+
+    [Collection("stand-in")]
+    public class ManageRunningTests
+    {
+        private readonly StandIn s;
+
+        public ManageRunningTests(StandIn s)
+        {
+            this.s = s;
+        }
+
+        private static List<UcTaskPanel> Panels(HelperHost host)
+        {
+            return host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").ToList());
+        }
+
+        private static int Status(HelperHost host, string name)
+        {
+            return Panels(host).First(p => p.UcTaskInfo.TaskFileName == name).UcTaskInfo.StatusId;
+        }
+
+        private static HelperHost StartTwoSlowDownloads(StandIn s, string dir, string first, string second)
+        {
+            s.Serve("files/" + first, 8 * 1024 * 1024);
+            s.Serve("files/" + second, 8 * 1024 * 1024);
+            s.Server.ChunkDelayMs = 20;
+            HelperHost host = new HelperHost(dir, args: new[] { s.DownloadLink(first) });
+            host.Form.WorkerThreadSnapProc(s.DownloadLink(second));
+            HelperHost.WaitFor(() => Panels(host).Count(p => p.UcTaskInfo.UDCount > 0) == 2, 60, "both downloads to run");
+            return host;
+        }
+
+        [Fact]
+        public void PauseAllResumeAllAndDeleteAllWithTheFiles()
+        {
+            string dir = HelperHost.NewDir();
+            try
+            {
+                using (HelperHost host = StartTwoSlowDownloads(s, dir, "all1.dat", "all2.dat"))
+                {
+                    host.Call("PauseAll_Click", null, EventArgs.Empty);
+                    Thread.Sleep(1500);
+                    long[] paused = Panels(host).Select(p => (long)p.UcTaskInfo.UDCount).ToArray();
+                    Thread.Sleep(1000);
+                    Assert.Equal(paused, Panels(host).Select(p => (long)p.UcTaskInfo.UDCount).ToArray());
+                    Assert.All(Panels(host), p => Assert.Equal(HelperConfig.PausedStatusId, p.UcTaskInfo.StatusId));
+
+                    host.Call("ResumeAll_Click", null, EventArgs.Empty);
+                    HelperHost.WaitFor(() => Panels(host).All(p => p.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId && (long)p.UcTaskInfo.UDCount > paused.Max()), 30, "both to go on");
+
+                    Task answered = host.Answer("DsDeleteTaskForm", d =>
+                    {
+                        Assert.True(HelperHost.FieldOf<CheckBox>(d, "cbDeleteFile").Visible);
+                        HelperHost.FieldOf<CheckBox>(d, "cbDeleteFile").Checked = true;
+                        HelperHost.Click(d, "确定");
+                    });
+                    host.Call("DeleteAll_Click", null, EventArgs.Empty);
+                    answered.Wait();
+                    Assert.Empty(Panels(host));
+                    Assert.Equal("正在下载", host.Ui(() => host.Field<TabPage>("tabPage2").Text));
+                    Thread.Sleep(1500);
+                    Assert.False(File.Exists(Path.Combine(dir, "download", "all1.dat")));
+                    Assert.False(File.Exists(Path.Combine(dir, "download", "all2.dat")));
+                }
+                using (HelperHost host = new HelperHost(dir))
+                {
+                    Assert.Empty(Panels(host));
+                }
+            }
+            finally
+            {
+                s.Server.ChunkDelayMs = 0;
+            }
+        }
+
+        [Fact]
+        public void RightClickActsOnTheSelectedTaskAndEmptySpaceDoesNothing()
+        {
+            string dir = HelperHost.NewDir();
+            try
+            {
+                using (HelperHost host = StartTwoSlowDownloads(s, dir, "sel1.dat", "sel2.dat"))
+                {
+                    FlowLayoutPanel downloads = host.Field<FlowLayoutPanel>("flowLayoutPanel2");
+                    ContextMenuStrip menu = host.Field<ContextMenuStrip>("contextMenuStrip2");
+
+                    // a right click on empty space shows no menu
+                    host.Ui(() => { Cursor.Position = downloads.PointToScreen(new Point(5, downloads.Height - 5)); });
+                    host.Call("OnTaskFlowPanelClicked", downloads, new MouseEventArgs(MouseButtons.Right, 1, 5, downloads.Height - 5, 0));
+                    Assert.False(host.Ui(() => menu.Visible));
+
+                    // a right click on the first task selects it and shows the menu
+                    UcTaskPanel first = host.Ui(() => (UcTaskPanel)downloads.Controls[0]);
+                    host.Ui(() => { Cursor.Position = first.PointToScreen(new Point(10, 10)); });
+                    host.Call("OnTaskFlowPanelClicked", downloads, new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
+                    Assert.True(host.Ui(() => menu.Visible && first.Selected));
+                    host.Ui(() => menu.Close());
+                    string name = first.UcTaskInfo.TaskFileName;
+                    string other = name == "sel1.dat" ? "sel2.dat" : "sel1.dat";
+
+                    host.Call("暂停所选ToolStripMenuItem_Click", null, EventArgs.Empty);
+                    Assert.Equal(HelperConfig.PausedStatusId, Status(host, name));
+                    Assert.Equal(HelperConfig.ExecutingStatusId, Status(host, other));
+
+                    Thread.Sleep(1500);
+                    host.Call("继续所选ToolStripMenuItem_Click", null, EventArgs.Empty);
+                    Assert.Equal(HelperConfig.ExecutingStatusId, Status(host, name));
+
+                    Task answered = host.Answer("DsDeleteTaskForm", d => HelperHost.Click(d, "确定"));
+                    host.Call("删除所选ToolStripMenuItem_Click", null, EventArgs.Empty);
+                    answered.Wait();
+                    Assert.Equal(new[] { other }, Panels(host).Select(p => p.UcTaskInfo.TaskFileName));
+                }
+            }
+            finally
+            {
+                s.Server.ChunkDelayMs = 0;
+            }
         }
     }
 }

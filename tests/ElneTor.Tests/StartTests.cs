@@ -11,8 +11,16 @@ using Xunit;
 
 namespace ElneTor.Tests
 {
+    [Collection("stand-in")]
     public class StartTests
     {
+        private readonly StandIn s;
+
+        public StartTests(StandIn s)
+        {
+            this.s = s;
+        }
+
         [Fact]
         public void FirstStartCreatesTheDatabaseAndReadsConfigAndStatuses()
         {
@@ -74,6 +82,60 @@ namespace ElneTor.Tests
                 HelperHost.WaitFor(() => host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").Any(p => p.UcTaskInfo.TaskFileName == "hand.bin")), 20, "the handed task");
                 Assert.Equal(1, host.Ui(() => host.Field<TabControl>("tabControl1").SelectedIndex));
             }
+        }
+    
+
+        private Dictionary<string, string> UpdateConfig(string guid, string version)
+        {
+            string folder = System.IO.Path.Combine(s.Server.Root, "update", guid, "area");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "version.txt"), version);
+            return new Dictionary<string, string>
+            {
+                { "AutoUpdate", "true" }, { "UpdateServer", "127.0.0.1" }, { "UpdatePort", s.Server.Port.ToString() },
+                { "UpdatePath", "update" }, { "UpdateGuid", guid }, { "UpdateAreaGuid", "area" }, { "UrlAppend", "?t=1" },
+            };
+        }
+
+        [Fact]
+        public void ANewerVersionIsDownloadedCheckedAndOffered()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            Dictionary<string, string> config = UpdateConfig(guid, "1.5");
+            byte[] setup = s.Serve("update/" + guid + "/area/setup.sh", 40000);
+            string offered = null;
+            using (HelperHost host = new HelperHost(config: config))
+            {
+                host.Answer("MessageBoxForm", m => { offered = HelperHost.TextOf(m); HelperHost.Click(m, "No"); }).Wait();
+            }
+            Assert.Contains("是否立即更新", offered);
+            Assert.Equal(setup, System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.IO.Path.GetTempPath(), guid, "setup.sh")));
+        }
+
+        [Fact]
+        public void TheSameVersionDownloadsNothing()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            Dictionary<string, string> config = UpdateConfig(guid, "1.0");
+            s.Serve("update/" + guid + "/area/setup.sh", 40000);
+            using (HelperHost host = new HelperHost(config: config))
+            {
+                HelperHost.WaitFor(() => s.Requests().Any(r => r.StartsWith("GET /update/" + guid + "/area/index.json")), 20, "the version check");
+                Thread.Sleep(1000);
+            }
+            Assert.DoesNotContain(s.Requests(), r => r.Contains(guid + "/area/setup.sh"));
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(System.IO.Path.GetTempPath(), guid, "setup.sh")));
+        }
+
+        [Theory]
+        [InlineData("1.0", "1.5", 1)]
+        [InlineData("1.5", "1.5", 0)]
+        [InlineData("2.0", "1.9", -1)]
+        [InlineData("1.9", "1.10", 1)]
+        [InlineData("1.0", "1.0.1", -1)]
+        public void VersionsCompareByMajorThenMinor(string current, string offered, int expected)
+        {
+            Assert.Equal(expected, ElneTor.Utils.VersionCompareUtil.CompareVersion(current, offered));
         }
     }
 }

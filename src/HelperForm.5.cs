@@ -175,10 +175,6 @@ namespace ElneTor
                     TaskInfos.Add(task);
                     ProcAssignTaskToPanel(task, splitContainer1.Panel1);
                 }
-                for (int i = 0; i < 4; i++)
-                {
-                    UpdateTabLayoutPanel(FlowPanelOfTab(i), i);
-                }
 
                 try
                 {
@@ -209,6 +205,12 @@ namespace ElneTor
 
         private void HelperForm_Load(object sender, EventArgs e)
         {
+            notifyIcon1.Visible = true;
+            //窗口已排好版,按页面宽度重排各页的任务
+            for (int i = 0; i < 4; i++)
+            {
+                UpdateTabLayoutPanel(FlowPanelOfTab(i), i);
+            }
             //窗口句柄已建立,工作线程可以回调界面了
             if (_smartThreadPool != null)
             {
@@ -312,6 +314,11 @@ namespace ElneTor
                 e.Cancel = true;
                 this.Hide();
                 notifyIcon1.Visible = true;
+            //窗口已排好版,按页面宽度重排各页的任务
+            for (int i = 0; i < 4; i++)
+            {
+                UpdateTabLayoutPanel(FlowPanelOfTab(i), i);
+            }
                 WindowsStateShowing = false;
                 return;
             }

@@ -2489,7 +2489,8 @@ namespace ElneTor.Utils
                         }
                     }
                 }
-                if (panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId)
+                // 暂停时分片若已全部传完,同样合并成文件
+                if (panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId || panel.UcTaskInfo.UDCount == panel.UcTaskInfo.UDTotal)
                 {
                     MemoryStream ms = new MemoryStream();
                     XmlTextWriter xtw = new XmlTextWriter(ms, Encoding.UTF8);

@@ -11,8 +11,8 @@ namespace ElneTor.Views
     {
         public string DeleteTaskTitle = string.Empty;
         public string DeleteTaskText = string.Empty;
-        //显示"同时删除文件"选项
-        public bool ShowDeleteFile = false;
+        //显示"同时删除文件"选项(清空下载记录时不另设,默认显示)
+        public bool ShowDeleteFile = true;
         //用户确认删除
         public bool DeleteTask = false;
         //用户选择同时删除文件

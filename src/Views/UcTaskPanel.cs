@@ -167,8 +167,16 @@ namespace ElneTor.Views
         {
             TaskInfo info = this.UcTaskInfo;
             this.lblName.Text = info.TaskFileName;
-            this.lblSize.Text = info.UDTotal == 0 ? FormatSize(info.UDCount)
-                : FormatSize(info.UDCount) + "/" + FormatSize(info.UDTotal);
+            if (!info.UploadOrDownload && !string.IsNullOrEmpty(info.TaskUniqueId))
+            {
+                //资源包任务按包计数
+                this.lblSize.Text = info.UDCount + "/" + info.UDTotal;
+            }
+            else
+            {
+                this.lblSize.Text = info.UDTotal == 0 ? FormatSize(info.UDCount)
+                    : FormatSize(info.UDCount) + "/" + FormatSize(info.UDTotal);
+            }
             this.progressBar.Value = info.UDTotal == 0 ? 0 : (int)Math.Min(100, info.UDCount * 100 / info.UDTotal);
             this.lblSpeed.Text = this.speedText;
             string status;

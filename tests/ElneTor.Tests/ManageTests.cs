@@ -44,13 +44,13 @@ namespace ElneTor.Tests
         public void RecordTabsShowCountsAndDeleteSelectedOrAllRecords()
         {
             string dir = HelperHost.NewDir();
-            string kept = Path.Combine(dir, "kept.txt");
+            string last = Path.Combine(dir, "last.txt");
             string gone = Path.Combine(dir, "gone.txt");
-            File.WriteAllText(kept, "abc");
+            File.WriteAllText(last, "abc");
             File.WriteAllText(gone, "abc");
             using (HelperHost host = new HelperHost(dir, beforeStart: form =>
             {
-                Seed(form, false, kept);
+                Seed(form, false, last);
                 Seed(form, false, gone);
                 Seed(form, true, Path.Combine(dir, "up.txt"));
             }))
@@ -76,7 +76,7 @@ namespace ElneTor.Tests
                 answered.Wait();
                 Assert.Equal("下载记录(1)", host.Ui(() => host.Field<TabPage>("tabPage4").Text));
                 Assert.False(File.Exists(gone));
-                Assert.True(File.Exists(kept));
+                Assert.True(File.Exists(last));
                 Assert.Equal(HelperConfig.TaskDeletedStatusId, StatusInDb(host.Form, "select * from T_TaskInfo join T_TaskExecuteInfo on T_TaskInfo.l_TaskId = T_TaskExecuteInfo.l_TaskId where l_TaskFileName = 'gone.txt'"));
 
                 // clear the upload records after the yes/no question
@@ -85,12 +85,25 @@ namespace ElneTor.Tests
                 host.Call("toolStripLabel1_Click", null, EventArgs.Empty);
                 answered.Wait();
                 Assert.Equal("上传记录", host.Ui(() => host.Field<TabPage>("tabPage3").Text));
+
+                // clear the download records, the files too
+                host.Ui(() => host.Field<TabControl>("tabControl1").SelectedIndex = 3);
+                answered = host.Answer("DsDeleteTaskForm", d =>
+                {
+                    Assert.True(HelperHost.FieldOf<CheckBox>(d, "cbDeleteFile").Visible);
+                    HelperHost.FieldOf<CheckBox>(d, "cbDeleteFile").Checked = true;
+                    HelperHost.Click(d, "确定");
+                });
+                host.Call("toolStripLabel1_Click", null, EventArgs.Empty);
+                answered.Wait();
+                Assert.Equal("下载记录", host.Ui(() => host.Field<TabPage>("tabPage4").Text));
+                Assert.False(File.Exists(last));
             }
 
-            // after a restart only the kept record is there
+            // after a restart the records stay gone
             using (HelperHost host = new HelperHost(dir))
             {
-                Assert.Equal("下载记录(1)", host.Ui(() => host.Field<TabPage>("tabPage4").Text));
+                Assert.Equal("下载记录", host.Ui(() => host.Field<TabPage>("tabPage4").Text));
                 Assert.Equal("上传记录", host.Ui(() => host.Field<TabPage>("tabPage3").Text));
             }
         }

@@ -200,7 +200,8 @@ namespace ElneTor.Views
             {
                 status = "等待中";
             }
-            this.lblStatus.Text = string.IsNullOrEmpty(this.ErrMsg) ? status : status + " " + this.ErrMsg;
+            bool showError = !string.IsNullOrEmpty(this.ErrMsg) && info.StatusId != HelperConfig.FinishedStatusId;
+            this.lblStatus.Text = showError ? status + " " + this.ErrMsg : status;
             this.BackColor = this.Selected ? Color.FromArgb(204, 228, 247) : (this.panelIndex % 2 == 0 ? Color.White : Color.FromArgb(245, 247, 250));
         }
 

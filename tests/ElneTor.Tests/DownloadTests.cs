@@ -22,17 +22,6 @@ namespace ElneTor.Tests
             this.s = s;
         }
 
-        private static List<TaskInfo> Tasks(HelperHost host, string name)
-        {
-            return host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").Select(p => p.UcTaskInfo).Where(t => t.TaskFileName == name).ToList());
-        }
-
-        private static TaskInfo WaitStatus(HelperHost host, string name, int status, int seconds)
-        {
-            HelperHost.WaitFor(() => Tasks(host, name).Any(t => t.StatusId == status), seconds, name + " in status " + status);
-            return Tasks(host, name).First(t => t.StatusId == status);
-        }
-
         private static int Execute(string dbPath, string sql)
         {
             using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + dbPath))
@@ -51,7 +40,7 @@ namespace ElneTor.Tests
             byte[] served = s.Serve("files/small.dat", 700 * 1024);
             using (HelperHost host = new HelperHost(args: new[] { s.DownloadLink("small.dat") }))
             {
-                WaitStatus(host, "small.dat", HelperConfig.FinishedStatusId, 60);
+                host.WaitStatus("small.dat", HelperConfig.FinishedStatusId, 60);
                 Assert.Equal(served, File.ReadAllBytes(Path.Combine(host.Dir, "download", "small.dat")));
                 HelperHost.WaitFor(() => host.Ui(() => host.Field<TabPage>("tabPage4").Text) == "下载记录(1)", 10, "the download record");
             }
@@ -66,9 +55,9 @@ namespace ElneTor.Tests
             {
                 using (HelperHost host = new HelperHost(args: new[] { s.DownloadLink("large.dat") }))
                 {
-                    HelperHost.WaitFor(() => Tasks(host, "large.dat").Any(t => t.UDCount > 1024 * 1024), 60, "the download to start");
+                    HelperHost.WaitFor(() => host.Tasks("large.dat").Any(t => t.UDCount > 1024 * 1024), 60, "the download to start");
                     host.Call("PauseAll_Click", null, EventArgs.Empty);
-                    WaitStatus(host, "large.dat", HelperConfig.PausedStatusId, 30);
+                    host.WaitStatus("large.dat", HelperConfig.PausedStatusId, 30);
                     string saved = Path.Combine(host.Dir, "download", "large.dat");
                     // the worker stops at its next read and closes the file
                     Thread.Sleep(1500);
@@ -77,7 +66,7 @@ namespace ElneTor.Tests
 
                     s.Server.ChunkDelayMs = 0;
                     host.Call("ResumeAll_Click", null, EventArgs.Empty);
-                    WaitStatus(host, "large.dat", HelperConfig.FinishedStatusId, 60);
+                    host.WaitStatus("large.dat", HelperConfig.FinishedStatusId, 60);
                     Assert.Equal(served, File.ReadAllBytes(saved));
                     HelperHost.WaitFor(() => s.Requests().Any(r => r.StartsWith("GET /files/large.dat bytes=" + partial + "-") && r.EndsWith(" 206")), 10, "the range request");
                 }
@@ -95,18 +84,18 @@ namespace ElneTor.Tests
             string link = s.DownloadLink("twice.dat");
             using (HelperHost host = new HelperHost(args: new[] { link }))
             {
-                WaitStatus(host, "twice.dat", HelperConfig.FinishedStatusId, 60);
+                host.WaitStatus("twice.dat", HelperConfig.FinishedStatusId, 60);
 
                 Task no = host.Answer("MessageBoxForm", m => HelperHost.Click(m, "No"));
                 host.Form.WorkerThreadSnapProc(link);
                 no.Wait();
                 Thread.Sleep(1000);
-                Assert.Single(Tasks(host, "twice.dat"));
+                Assert.Single(host.Tasks("twice.dat"));
 
                 Task yes = host.Answer("MessageBoxForm", m => HelperHost.Click(m, "Yes"));
                 host.Form.WorkerThreadSnapProc(link);
                 yes.Wait();
-                HelperHost.WaitFor(() => Tasks(host, "twice.dat").Count(t => t.StatusId == HelperConfig.FinishedStatusId) == 2, 60, "the second download");
+                HelperHost.WaitFor(() => host.Tasks("twice.dat").Count(t => t.StatusId == HelperConfig.FinishedStatusId) == 2, 60, "the second download");
             }
         }
 
@@ -118,7 +107,7 @@ namespace ElneTor.Tests
             byte[] paper = s.Serve("bags/61/papers/test.doc", 5000);
             using (HelperHost host = new HelperHost(args: new[] { s.DownloadLink("bag61", "61") }))
             {
-                TaskInfo task = WaitStatus(host, "bag61", HelperConfig.FinishedStatusId, 90);
+                TaskInfo task = host.WaitStatus("bag61", HelperConfig.FinishedStatusId, 90);
                 string folder = Path.Combine(host.Dir, "download", "bag61");
                 Assert.Equal(a, File.ReadAllBytes(Path.Combine(folder, "a.txt")));
                 Assert.Equal(b, File.ReadAllBytes(Path.Combine(folder, "b.pdf")));
@@ -144,7 +133,7 @@ namespace ElneTor.Tests
             string dir = HelperHost.NewDir();
             using (HelperHost host = new HelperHost(dir, args: new[] { s.DownloadLink("bag62", "62") }))
             {
-                WaitStatus(host, "bag62", HelperConfig.FinishedStatusId, 60);
+                host.WaitStatus("bag62", HelperConfig.FinishedStatusId, 60);
             }
             // as if the helper had quit before the second bag was done
             string db = Path.Combine(dir, "ElneTor.db");
@@ -155,7 +144,7 @@ namespace ElneTor.Tests
             int before = s.Requests().Count;
             using (HelperHost host = new HelperHost(dir))
             {
-                WaitStatus(host, "bag62", HelperConfig.FinishedStatusId, 60);
+                host.WaitStatus("bag62", HelperConfig.FinishedStatusId, 60);
                 Assert.Equal(two, File.ReadAllBytes(second));
             }
             HelperHost.WaitFor(() => s.Requests().Skip(before).Any(r => r.StartsWith("GET /bags/62/two.txt")), 10, "the second bag's request");

@@ -7,6 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ElneTor;
+using ElneTor.Entities;
+using ElneTor.Views;
 
 namespace ElneTor.Tests
 {
@@ -136,6 +138,19 @@ namespace ElneTor.Tests
         public static T FieldOf<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+
+        /// <summary>The tasks the helper shows with this file name.</summary>
+        public List<TaskInfo> Tasks(string name)
+        {
+            return Ui(() => Field<List<UcTaskPanel>>("TaskPanels").Select(p => p.UcTaskInfo).Where(t => t.TaskFileName == name).ToList());
+        }
+
+        /// <summary>Waits until a task with this file name has the status, and returns it.</summary>
+        public TaskInfo WaitStatus(string name, int status, int seconds)
+        {
+            WaitFor(() => Tasks(name).Any(t => t.StatusId == status), seconds, name + " in status " + status);
+            return Tasks(name).First(t => t.StatusId == status);
         }
 
         /// <summary>Waits (up to the timeout, in seconds) until the condition holds.</summary>

@@ -174,11 +174,6 @@ namespace ElneTor.Tests
             return host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").ToList());
         }
 
-        private static int Status(HelperHost host, string name)
-        {
-            return Panels(host).First(p => p.UcTaskInfo.TaskFileName == name).UcTaskInfo.StatusId;
-        }
-
         private static HelperHost StartTwoSlowDownloads(StandIn s, string dir, string first, string second)
         {
             s.Serve("files/" + first, 8 * 1024 * 1024);
@@ -259,12 +254,12 @@ namespace ElneTor.Tests
                     string other = name == "sel1.dat" ? "sel2.dat" : "sel1.dat";
 
                     host.Call("暂停所选ToolStripMenuItem_Click", null, EventArgs.Empty);
-                    Assert.Equal(HelperConfig.PausedStatusId, Status(host, name));
-                    Assert.Equal(HelperConfig.ExecutingStatusId, Status(host, other));
+                    Assert.Equal(HelperConfig.PausedStatusId, host.Tasks(name).First().StatusId);
+                    Assert.Equal(HelperConfig.ExecutingStatusId, host.Tasks(other).First().StatusId);
 
                     Thread.Sleep(1500);
                     host.Call("继续所选ToolStripMenuItem_Click", null, EventArgs.Empty);
-                    Assert.Equal(HelperConfig.ExecutingStatusId, Status(host, name));
+                    Assert.Equal(HelperConfig.ExecutingStatusId, host.Tasks(name).First().StatusId);
 
                     Task answered = host.Answer("DsDeleteTaskForm", d => HelperHost.Click(d, "确定"));
                     host.Call("删除所选ToolStripMenuItem_Click", null, EventArgs.Empty);

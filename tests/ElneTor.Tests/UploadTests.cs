@@ -41,17 +41,6 @@ namespace ElneTor.Tests
             });
         }
 
-        private static TaskInfo Task(HelperHost host, string name)
-        {
-            return host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels").Select(p => p.UcTaskInfo).FirstOrDefault(t => t.TaskFileName == name));
-        }
-
-        private static TaskInfo WaitStatus(HelperHost host, string name, int status, int seconds)
-        {
-            HelperHost.WaitFor(() => { TaskInfo t = Task(host, name); return t != null && t.StatusId == status; }, seconds, name + " in status " + status);
-            return Task(host, name);
-        }
-
         private byte[] Stored(TaskInfo task)
         {
             string key = "down/Material/" + task.TaskFileId.Substring(0, 2) + "/" + task.TaskFileId + ".bin";
@@ -84,7 +73,7 @@ namespace ElneTor.Tests
             using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
             {
                 Pick(host, file).Wait();
-                TaskInfo task = WaitStatus(host, "small.bin", HelperConfig.FinishedStatusId, 60);
+                TaskInfo task = host.WaitStatus("small.bin", HelperConfig.FinishedStatusId, 60);
                 Assert.Equal(File.ReadAllBytes(file), Stored(task));
                 HelperHost.WaitFor(() => s.Server.Reports().Any(r => r.StartsWith("/upload") && r.Contains(task.TaskFileId)), 10, "the completion report");
                 Assert.Contains(s.Server.Reports(), r => r.StartsWith("/confirmUploadInfo") && r.Contains("add_upload_list") && r.Contains(task.TaskFileId));
@@ -132,16 +121,16 @@ namespace ElneTor.Tests
                 using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
                 {
                     Pick(host, file).Wait();
-                    WaitStatus(host, "large.bin", HelperConfig.PausedStatusId, 120);
+                    host.WaitStatus("large.bin", HelperConfig.PausedStatusId, 120);
                 }
                 Assert.Equal(new[] { "1", "2" }, Column(db, "select l_PartNumber from T_OssUploadInfo order by l_PartNumber"));
                 s.Server.FailPartNumber = 0;
                 int before = s.Requests().Count;
                 using (HelperHost host = new HelperHost(dir))
                 {
-                    Assert.Equal(HelperConfig.PausedStatusId, Task(host, "large.bin").StatusId);
+                    Assert.Equal(HelperConfig.PausedStatusId, host.Tasks("large.bin").FirstOrDefault().StatusId);
                     host.Call("ResumeAll_Click", null, EventArgs.Empty);
-                    TaskInfo task = WaitStatus(host, "large.bin", HelperConfig.FinishedStatusId, 120);
+                    TaskInfo task = host.WaitStatus("large.bin", HelperConfig.FinishedStatusId, 120);
                     Assert.Equal(File.ReadAllBytes(file), Stored(task));
                 }
                 Assert.Single(Column(db, "select distinct l_UploadId from T_OssUploadInfo"));
@@ -164,7 +153,7 @@ namespace ElneTor.Tests
             using (HelperHost host = new HelperHost(dir, new Dictionary<string, string> { { "UseFtpOrSftp", ftp ? "true" : "false" } }, new[] { s.UploadLink(false, info) }))
             {
                 Pick(host, file).Wait();
-                TaskInfo task = WaitStatus(host, Path.GetFileName(file), HelperConfig.FinishedStatusId, 60);
+                TaskInfo task = host.WaitStatus(Path.GetFileName(file), HelperConfig.FinishedStatusId, 60);
                 Assert.Equal(new Uri(task.RemoteFile).Port, ftp ? 2121 : 2222);
                 string arrived = Path.Combine(home, "Material", task.TaskFileId.Substring(0, 2), task.TaskFileId + ".txt");
                 Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(arrived));
@@ -183,7 +172,7 @@ namespace ElneTor.Tests
             using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
             {
                 Pick(host, file).Wait();
-                TaskInfo task = WaitStatus(host, "again.bin", HelperConfig.FinishedStatusId, 60);
+                TaskInfo task = host.WaitStatus("again.bin", HelperConfig.FinishedStatusId, 60);
                 Assert.Equal("heldfile01", task.TaskFileId);
                 HelperHost.WaitFor(() => task.SecTransfered, 10, "the instant upload mark");
             }
@@ -201,9 +190,9 @@ namespace ElneTor.Tests
                 using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
                 {
                     Pick(host, file).Wait();
-                    HelperHost.WaitFor(() => Task(host, "report.bin") != null, 30, "the new task");
+                    HelperHost.WaitFor(() => host.Tasks("report.bin").FirstOrDefault() != null, 30, "the new task");
                     s.Server.AcceptReports = false;
-                    TaskInfo task = WaitStatus(host, "report.bin", HelperConfig.FinishedStatusId, 60);
+                    TaskInfo task = host.WaitStatus("report.bin", HelperConfig.FinishedStatusId, 60);
                     HelperHost.WaitFor(() => Column(db, "select l_Content from T_TaskStatusInfo").Any(c => c.Contains(task.TaskFileId)), 10, "the stored report");
                     Assert.DoesNotContain(s.Server.Reports(), r => r.StartsWith("/upload") && r.Contains(task.TaskFileId));
 

@@ -551,29 +551,29 @@ namespace ElneTor
         //只显示未完成任务
         private void 未完成任务ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
-
+            显示窗口SToolStripMenuItem_Click(sender, e);
+            tabControl1.SelectedIndex = tabControl1.SelectedIndex % 2;
         }
 
         //只显示已完成任务
         private void 已完成任务ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
-
+            显示窗口SToolStripMenuItem_Click(sender, e);
+            tabControl1.SelectedIndex = tabControl1.SelectedIndex % 2 + 2;
         }
 
         //上传任务
         private void 上传任务ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
-
+            显示窗口SToolStripMenuItem_Click(sender, e);
+            tabControl1.SelectedIndex = tabControl1.SelectedIndex / 2 * 2;
         }
 
         //下载任务
         private void 下载任务ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-
-
+            显示窗口SToolStripMenuItem_Click(sender, e);
+            tabControl1.SelectedIndex = tabControl1.SelectedIndex / 2 * 2 + 1;
         }
 
         #endregion

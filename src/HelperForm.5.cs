@@ -314,11 +314,6 @@ namespace ElneTor
                 e.Cancel = true;
                 this.Hide();
                 notifyIcon1.Visible = true;
-            //窗口已排好版,按页面宽度重排各页的任务
-            for (int i = 0; i < 4; i++)
-            {
-                UpdateTabLayoutPanel(FlowPanelOfTab(i), i);
-            }
                 WindowsStateShowing = false;
                 return;
             }

@@ -719,9 +719,8 @@ namespace ElneTor.Views
                 listView.LargeImageList.Images.Clear();                                
                 imgList.ColorDepth = ColorDepth.Depth32Bit;
                 listView.LargeImageList = imgList;
-                // Every Tag must be a full path containing a backslash, or Substring throws. The
-                // whole rebuild shares one try, so a single bad item stops icons for the rest and
-                // is only logged.
+                // The whole rebuild shares one try, so a single bad item stops icons for the rest
+                // and is only logged.
                 foreach (ListViewItem item in listView.Items)
                 {
                     var fileName = (item.Tag as string);

@@ -157,6 +157,24 @@ namespace ElneTor.Tests
             host.Call("退出EToolStripMenuItem_Click", null, EventArgs.Empty);
             HelperHost.WaitFor(() => host.Form.IsDisposed, 10, "the helper to quit");
         }
+
+        [Fact]
+        public void TrayMenuItemsShowTheWindowOnTheirTab()
+        {
+            HelperHost host = new HelperHost();
+            TabControl tabs = host.Field<TabControl>("tabControl1");
+            // tab before hiding, tray item, tab shown: 0 正在上传, 1 正在下载, 2 上传记录, 3 下载记录
+            foreach (Tuple<int, string, int> step in new[] { Tuple.Create(3, "未完成任务", 1), Tuple.Create(0, "已完成任务", 2), Tuple.Create(3, "上传任务", 2), Tuple.Create(0, "下载任务", 1) })
+            {
+                host.Ui(() => { tabs.SelectedIndex = step.Item1; host.Form.Close(); });
+                Assert.False(host.Ui(() => host.Form.Visible));
+                host.Ui(() => host.Field<ToolStripMenuItem>(step.Item2 + "ToolStripMenuItem").PerformClick());
+                Assert.True(host.Ui(() => host.Form.Visible));
+                Assert.Equal(step.Item3, host.Ui(() => tabs.SelectedIndex));
+            }
+            host.Call("退出EToolStripMenuItem_Click", null, EventArgs.Empty);
+            HelperHost.WaitFor(() => host.Form.IsDisposed, 10, "the helper to quit");
+        }
     }
 
     [Collection("stand-in")]

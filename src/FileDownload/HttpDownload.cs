@@ -166,6 +166,11 @@ namespace ElneTor.FileDownload
                 }
 
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                // 服务器不支持Range时返回整个文件,从头写
+                if (nOldEndPoint != 0 && httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
+                {
+                    fileStream.SetLength(0);
+                }
                 stream = httpWebResponse.GetResponseStream();
                 long TotalSize = httpWebResponse.ContentLength;
 
@@ -359,6 +364,10 @@ namespace ElneTor.FileDownload
                     panel.deleUpdateConnMsg.BeginInvoke("已建立连接……", null, null);
                 }
 
+                if (nOldEndPoint != 0 && httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
+                {
+                    fileStream.SetLength(0);
+                }
                 stream = httpWebResponse.GetResponseStream();
                 long TotalSize = httpWebResponse.ContentLength;
 
@@ -378,7 +387,7 @@ namespace ElneTor.FileDownload
                 iRet = -1;
                 if (webEx.Message.IndexOf("远程服务器返回错误: (416) Requested Range Not Satisfiable") == -1 && webEx.Status != WebExceptionStatus.ProtocolError)
                 {
-                    iRet = 0;
+                    errMsg = "网络异常,请稍后重试";
                 }
                 else
                 {
@@ -519,6 +528,11 @@ namespace ElneTor.FileDownload
                 {
                     fileStream = new FileStream(panel.UcTaskInfo.RemoteFile, FileMode.Open, FileAccess.Write);
                     fileStream.Seek(0, SeekOrigin.End);
+                    if (httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        fileStream.SetLength(0);
+                        panel.UcTaskInfo.UDCount = 0;
+                    }
                 }
                 else
                 {
@@ -600,6 +614,7 @@ namespace ElneTor.FileDownload
                 {
                     httpWebResponse.Close();
                 }
+                manual.Close();
             }
 
             return nRet;

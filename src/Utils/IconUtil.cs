@@ -10,6 +10,8 @@ namespace ElneTor.Utils
         public static extern int CoInitialize(IntPtr pvReserved);
         [DllImport("shell32.dll")]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
 
         [StructLayout(LayoutKind.Sequential)]
         public struct SHFILEINFO
@@ -41,7 +43,8 @@ namespace ElneTor.Utils
             SHFILEINFO _SHFILEINFO = new SHFILEINFO();
             IntPtr _IconIntPtr = SHGetFileInfo("", 0, ref _SHFILEINFO, (uint)Marshal.SizeOf(_SHFILEINFO), (uint)SHGFI.SHGFI_ICON | (uint)SHGFI.SHGFI_LARGEICON);
             if (_IconIntPtr.Equals(IntPtr.Zero)) return null;
-            Icon _Icon = System.Drawing.Icon.FromHandle(_SHFILEINFO.hIcon);
+            Icon _Icon = (Icon)System.Drawing.Icon.FromHandle(_SHFILEINFO.hIcon).Clone();
+            DestroyIcon(_SHFILEINFO.hIcon);
             return _Icon;
         }
     }

@@ -14,6 +14,7 @@ namespace ElneTor.Utils
         {
             if (resourceBytes == null || string.IsNullOrEmpty(resourcePath)) return 1;
             int nRet = 0;
+            string tempDir = string.Empty;
             try
             {
                 if (!overwrite && File.Exists(resourcePath))
@@ -22,7 +23,6 @@ namespace ElneTor.Utils
                     throw new Exception("文件已存在");
                 }
 
-                string tempDir = string.Empty;
                 tempDir = Path.GetTempPath();
                 tempDir += (tempDir.EndsWith(@"\") ? "" : @"\");
                 tempDir = tempDir + Guid.NewGuid().ToString() + ".zip";
@@ -31,16 +31,19 @@ namespace ElneTor.Utils
                     throw new Exception("使用资源文件异常");
                 }
                 File.Copy(tempDir, resourcePath, overwrite);
-                try
-                {
-                    File.Delete(tempDir);
-                }
-                catch { }
             }
             catch (Exception e)
             {
                 errMsg = e.Message;
                 if(nRet==0) nRet = 4;
+            }
+            finally
+            {
+                try
+                {
+                    File.Delete(tempDir);
+                }
+                catch { }
             }
             return nRet;
         }

@@ -8,6 +8,7 @@ using ElneTor.Utils;
 using ElneTor.Entities;
 using ElneTor.Views;
 using System.IO.Compression;
+using System.Web;
 
 namespace ElneTor.Utils
 {
@@ -40,6 +41,7 @@ namespace ElneTor.Utils
             int ret = 0;
 
             HttpWebRequest httpWebRequest = null;
+            HttpWebResponse httpWebResponse = null;
             try
             {
                 if (url.StartsWith("https", StringComparison.OrdinalIgnoreCase))
@@ -58,12 +60,12 @@ namespace ElneTor.Utils
                 httpWebRequest.Method = method;
                 //如果不设定客户端的Accept，会默认是text/html类型。代表客户端可接受的数据类型  
                 httpWebRequest.Accept = "application/json, text/javascript, */*; q=0.01";
-                // The charset is appended without "charset=". For example, encoding "utf-8" gives
-                // "application/x-www-form-urlencoded; UTF-8".
+                // The charset is named as "charset=". For example, encoding "utf-8" gives
+                // "application/x-www-form-urlencoded; charset=UTF-8".
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded; ";
                 if (!string.IsNullOrEmpty(encoding))
                 {
-                    httpWebRequest.ContentType += encoding.ToUpper();
+                    httpWebRequest.ContentType += "charset=" + encoding.ToUpper();
                 }
                 //设置不使用代理
                 httpWebRequest.Proxy = null;
@@ -107,9 +109,10 @@ namespace ElneTor.Utils
                     Stream requestStream = httpWebRequest.GetRequestStream();
                     //写入请求信息  
                     requestStream.Write(data, 0, data.Length);
+                    requestStream.Close();
                 }
                 //获取数据
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 Stream responseStream = httpWebResponse.GetResponseStream();
                 //获取内容编码
                 String contentEncoding = httpWebResponse.ContentEncoding;
@@ -135,6 +138,13 @@ namespace ElneTor.Utils
                 retJson = string.Empty;
                 errMsg = ex.Message;
                 InfoLog.write(url + ": " + errMsg);
+            }
+            finally
+            {
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
             }
             return ret;
         }        
@@ -473,14 +483,14 @@ namespace ElneTor.Utils
                     }
                     else
                     {
-                        confirmTaskFileInfo += "file_id=" + panel.UcTaskInfo.TaskUniqueId;
+                        confirmTaskFileInfo += (confirmTaskFileInfo.EndsWith("?") || confirmTaskFileInfo.EndsWith("&") ? "" : "&") + "file_id=" + panel.UcTaskInfo.TaskUniqueId;
                     }
                     // The name is split at its last dot: "report.v2.pdf" gives file_name
                     // "report.v2" and ext_name "pdf". A name with no dot makes Substring throw,
                     // which ends as 4.
-                    confirmTaskFileInfo += "&file_name=" + panel.UcTaskInfo.TaskFileName.Substring(0, panel.UcTaskInfo.TaskFileName.LastIndexOf("."));
+                    confirmTaskFileInfo += "&file_name=" + HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(0, panel.UcTaskInfo.TaskFileName.LastIndexOf(".")));
                     confirmTaskFileInfo = confirmTaskFileInfo + "&file_size=" + panel.UcTaskInfo.UDTotal;
-                    confirmTaskFileInfo += "&ext_name=" + panel.UcTaskInfo.TaskFileName.Substring(panel.UcTaskInfo.TaskFileName.LastIndexOf(".") + 1);
+                    confirmTaskFileInfo += "&ext_name=" + HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(panel.UcTaskInfo.TaskFileName.LastIndexOf(".") + 1));
                     confirmTaskFileInfo += "&task_status=" + type;
                     InfoLog.write("提交新建上传任务信息, url: " + confirmTaskFileInfo);
                     if (WebMessageEx(confirmTaskFileInfo, panel.UcTaskInfo.CookieInfo, ref retJson, ref errMsg, "GET", "", nTimeOut: 10000) != 0)
@@ -491,7 +501,6 @@ namespace ElneTor.Utils
                 else
                 {
                     //2.POST提交
-                    InfoLog.write("提交新建上传任务信息, content: " + content);
                     contentTemplateXml = @"task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
                     {
                         // Example: TaskUniqueId 12, TaskFileId 7, "a.txt", 100 bytes, finished
@@ -499,11 +508,12 @@ namespace ElneTor.Utils
                         // "task_id=12&file_id=7&file_name=a&ext_name=txt&file_size=100&file_status=2".
                         content = string.Format(contentTemplateXml, panel.UcTaskInfo.TaskUniqueId
                         , panel.UcTaskInfo.TaskFileId
-                        , panel.UcTaskInfo.TaskFileName.Substring(0, panel.UcTaskInfo.TaskFileName.LastIndexOf("."))
-                        , panel.UcTaskInfo.TaskFileName.Substring(panel.UcTaskInfo.TaskFileName.LastIndexOf(".") + 1)
+                        , HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(0, panel.UcTaskInfo.TaskFileName.LastIndexOf(".")))
+                        , HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(panel.UcTaskInfo.TaskFileName.LastIndexOf(".") + 1))
                         , panel.UcTaskInfo.UDTotal
                         , type);
                     }
+                    InfoLog.write("提交新建上传任务信息, content: " + content);
                     if (WebMessageEx(confirmTaskFileInfo, panel.UcTaskInfo.CookieInfo, ref retJson, ref errMsg, "POST", content
                         , nTimeOut: 10000) != 0)
                     {
@@ -587,11 +597,11 @@ namespace ElneTor.Utils
                     }
                     else
                     {
-                        confirmTaskFileInfo += "file_id=" + info.TaskUniqueId;
+                        confirmTaskFileInfo += (confirmTaskFileInfo.EndsWith("?") || confirmTaskFileInfo.EndsWith("&") ? "" : "&") + "file_id=" + info.TaskUniqueId;
                     }
-                    confirmTaskFileInfo += "&file_name=" + info.TaskFileName.Substring(0, info.TaskFileName.LastIndexOf("."));
+                    confirmTaskFileInfo += "&file_name=" + HttpUtility.UrlEncode(info.TaskFileName.Substring(0, info.TaskFileName.LastIndexOf(".")));
                     confirmTaskFileInfo = confirmTaskFileInfo + "&file_size=" + info.UDTotal;
-                    confirmTaskFileInfo += "&ext_name=" + info.TaskFileName.Substring(info.TaskFileName.LastIndexOf(".") + 1);
+                    confirmTaskFileInfo += "&ext_name=" + HttpUtility.UrlEncode(info.TaskFileName.Substring(info.TaskFileName.LastIndexOf(".") + 1));
                     confirmTaskFileInfo += "&task_status=" + type;
                     InfoLog.write("提交新建上传任务信息, url: " + confirmTaskFileInfo);
                     if (WebMessageEx(confirmTaskFileInfo, info.CookieInfo, ref retJson, ref errMsg, "GET", "", nTimeOut: 10000) != 0)
@@ -602,16 +612,16 @@ namespace ElneTor.Utils
                 else
                 {
                     //2.POST提交
-                    InfoLog.write("提交新建上传任务信息, content: " + content);
                     contentTemplateXml = @"task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
                     {
                         content = string.Format(contentTemplateXml, info.TaskUniqueId
                         , info.TaskFileId
-                        , info.TaskFileName.Substring(0, info.TaskFileName.LastIndexOf("."))
-                        , info.TaskFileName.Substring(info.TaskFileName.LastIndexOf(".") + 1)
+                        , HttpUtility.UrlEncode(info.TaskFileName.Substring(0, info.TaskFileName.LastIndexOf(".")))
+                        , HttpUtility.UrlEncode(info.TaskFileName.Substring(info.TaskFileName.LastIndexOf(".") + 1))
                         , info.UDTotal
                         , type);
                     }
+                    InfoLog.write("提交新建上传任务信息, content: " + content);
                     if (WebMessageEx(confirmTaskFileInfo, info.CookieInfo, ref retJson, ref errMsg, "POST", content
                         , nTimeOut: 10000) != 0)
                     {
@@ -664,8 +674,8 @@ namespace ElneTor.Utils
             {
                 string confirmStatusUrl = string.Empty;
                 double fileTotalSize = (int)info.UDTotal / 1024 / 1024;
-                // WebMessageEx gets no paramName, so this prefix and the JSON go out exactly as
-                // built.
+                // WebMessageEx gets no paramName, so this prefix is written here; the JSON after it
+                // is URL-encoded once it is complete.
                 jsonContent += "jsonStr=";
                 if (info.StatusId == HelperConfig.FinishedStatusId)
                 {
@@ -684,8 +694,8 @@ namespace ElneTor.Utils
 
                     // CallBackParams is taken as JSON object text. Its closing brace is cut so
                     // resInfoJson joins as another member, and the final brace is restored below.
-                    // CallBackParams {"a":"1"}, file 7, "x.txt", 100 bytes give
-                    // jsonStr={"a":"1","resInfoJson":[{"file_id":"7","file_name":"x.txt","size":"100"}]}.
+                    // CallBackParams {"a":"1"}, file 7, "x.txt", 100 bytes give the JSON
+                    // {"a":"1","resInfoJson":[{"file_id":"7","file_name":"x.txt","size":"100"}]}.
                     jsonContent += string.Format("{0}", info.CallBackParams);
                     //任务结束前添加请求参数resInfoJson
                     if (jsonContent.EndsWith("}"))
@@ -699,7 +709,7 @@ namespace ElneTor.Utils
                     jsonContent += @"""resInfoJson"":[";
                     jsonContent += @"{";
                     jsonContent += string.Format("\"file_id\":\"{0}\",", info.TaskFileId);
-                    jsonContent += string.Format("\"file_name\":\"{0}\",", info.TaskFileName);
+                    jsonContent += string.Format("\"file_name\":\"{0}\",", HttpUtility.JavaScriptStringEncode(info.TaskFileName));
                     jsonContent += string.Format("\"size\":\"{0}\",", info.UDTotal);
                     // Drops the comma after the last field before the object closes.
                     if (jsonContent.EndsWith(","))
@@ -747,7 +757,7 @@ namespace ElneTor.Utils
                         }
                         jsonContent += @"{";
                         jsonContent += string.Format("\"file_id\":\"{0}\",", info.TaskFileId);
-                        jsonContent += string.Format("\"file_name\":\"{0}\",", info.TaskFileName);
+                        jsonContent += string.Format("\"file_name\":\"{0}\",", HttpUtility.JavaScriptStringEncode(info.TaskFileName));
                         jsonContent += string.Format("\"size\":\"{0}\",", info.UDTotal);
                         jsonContent += string.Format("\"upload_type\":\"{0}\",", info.UploadType);
                         jsonContent += string.Format("\"type\":\"{0}\"", info.Type);
@@ -765,6 +775,7 @@ namespace ElneTor.Utils
                     jsonContent = jsonContent.Substring(0, jsonContent.Length - 1);
                 }
                 jsonContent += "}";
+                jsonContent = "jsonStr=" + HttpUtility.UrlEncode(jsonContent.Substring("jsonStr=".Length));
 
                 string retJson = string.Empty;
                 if (WebMessageEx(confirmStatusUrl, info.CookieInfo, ref retJson, ref errMsg, "POST", jsonContent
@@ -821,12 +832,12 @@ namespace ElneTor.Utils
                 }
                 string retJson = string.Empty;
                 //POST提交
-                InfoLog.write("提交新建上传任务信息, content: " + content);
                 contentTemplateXml = @"task_id={0}&file_ids={1}";                
                 {
                     content = string.Format(contentTemplateXml, info.TaskUniqueId
                     , file_ids);
                 }
+                InfoLog.write("提交新建上传任务信息, content: " + content);
                 if (WebMessageEx(confirmInjectionInfo, info.CookieInfo, ref retJson, ref errMsg, "POST", content
                     , nTimeOut: 10000) != 0)
                 {

@@ -220,7 +220,7 @@ namespace ElneTor.StandIn
             string body = Encoding.UTF8.GetString(ReadAll(req));
             if (!AcceptReports)
                 return Json(res, 200, "{\"success\":false,\"info\":\"refused\"}");
-            string json = body.StartsWith("jsonStr=", StringComparison.Ordinal) ? body.Substring(8) : body;
+            string json = body.StartsWith("jsonStr=", StringComparison.Ordinal) ? HttpUtility.UrlDecode(body.Substring(8), Encoding.UTF8) : body;
             string line = path + "\t" + json.Replace("\r", " ").Replace("\n", " ") + "\n";
             lock (reportLock)
                 File.AppendAllText(Path.Combine(Root, "reports.txt"), line, new UTF8Encoding(false));

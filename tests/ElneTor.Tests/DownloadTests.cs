@@ -34,6 +34,18 @@ namespace ElneTor.Tests
             }
         }
 
+        private static long BagsDone(string dbPath)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + dbPath))
+            {
+                conn.Open();
+                using (SQLiteCommand cmd = new SQLiteCommand("select count(*) from T_BagInfo where l_DealMark = '1'", conn))
+                {
+                    return (long)cmd.ExecuteScalar();
+                }
+            }
+        }
+
         [Fact]
         public void SmallFileLandsInTheSaveFolderAndMovesToTheRecords()
         {
@@ -43,6 +55,30 @@ namespace ElneTor.Tests
                 host.WaitStatus("small.dat", HelperConfig.FinishedStatusId, 60);
                 Assert.Equal(served, File.ReadAllBytes(Path.Combine(host.Dir, "download", "small.dat")));
                 HelperHost.WaitFor(() => host.Ui(() => host.Field<TabPage>("tabPage4").Text) == "下载记录(1)", 10, "the download record");
+            }
+        }
+
+        [Fact]
+        public void APartOfASmallFileFromAServerIgnoringRangeIsWrittenAfresh()
+        {
+            byte[] served = new byte[300000];
+            new Random(3).NextBytes(served);
+            string dir = HelperHost.NewDir();
+            string file = Path.Combine(dir, "download", "plain.dat");
+            using (PlainServer plain = new PlainServer(path => served))
+            {
+                using (HelperHost host = new HelperHost(dir, args: new[] { StandIn.Link("{\"uploadOrDownload\":false,\"file_name\":\"plain.dat\",\"localFile\":\"" + plain.Url + "/plain.dat\",\"type\":\"1\"}") }))
+                {
+                    host.WaitStatus("plain.dat", HelperConfig.FinishedStatusId, 60);
+                }
+                // as if the helper had quit after the first 1000 bytes
+                File.WriteAllBytes(file, served.Take(1000).ToArray());
+                Execute(Path.Combine(dir, "ElneTor.db"), "update T_TaskExecuteInfo set l_StatusId = " + HelperConfig.ExecutingStatusId + ", l_UDCount = 1000");
+                using (HelperHost host = new HelperHost(dir))
+                {
+                    host.WaitStatus("plain.dat", HelperConfig.FinishedStatusId, 60);
+                    Assert.Equal(served, File.ReadAllBytes(file));
+                }
             }
         }
 
@@ -113,14 +149,7 @@ namespace ElneTor.Tests
                 Assert.Equal(b, File.ReadAllBytes(Path.Combine(folder, "b.pdf")));
                 Assert.Equal(paper, File.ReadAllBytes(Path.Combine(folder, "test.doc")));
                 Assert.Equal(3UL, task.UDTotal);
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + host.Form.DbPath))
-                {
-                    conn.Open();
-                    using (SQLiteCommand cmd = new SQLiteCommand("select count(*) from T_BagInfo where l_DealMark = '1'", conn))
-                    {
-                        Assert.Equal(3L, (long)cmd.ExecuteScalar());
-                    }
-                }
+                Assert.Equal(3L, BagsDone(host.Form.DbPath));
                 HelperHost.WaitFor(() => s.Requests().Any(r => r.StartsWith("GET /formatted/") && r.EndsWith(" 200")), 10, "the formatted paper request");
             }
         }
@@ -149,6 +178,31 @@ namespace ElneTor.Tests
             }
             HelperHost.WaitFor(() => s.Requests().Skip(before).Any(r => r.StartsWith("GET /bags/62/two.txt")), 10, "the second bag's request");
             Assert.DoesNotContain(s.Requests().Skip(before), r => r.StartsWith("GET /bags/62/one.txt") || r.StartsWith("GET /bags?"));
+        }
+
+        [Fact]
+        public void UntitledBagItemsAreKeptApartAndOnlyTheItemsReallyFetchedCountAsDone()
+        {
+            byte[] one = new byte[2000], two = new byte[3000];
+            new Random(1).NextBytes(one);
+            new Random(2).NextBytes(two);
+            string unreachable = "http://127.0.0.1:" + PlainServer.FreePort() + "/f3";
+            string dir = HelperHost.NewDir();
+            Directory.CreateDirectory(Path.Combine(dir, "download", "bag70"));
+            File.WriteAllBytes(Path.Combine(dir, "download", "bag70", "f2.txt"), two.Take(100).ToArray());
+            PlainServer plain = null;
+            Func<string, string, string, string> item = (id, title, url) => "{\"res_id_char\":\"r" + id + "\",\"file_id\":\"" + id + "\",\"title\":\"" + title
+                + "\",\"res_format\":\"txt\",\"paper_type\":\"0\",\"down_path\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(url)) + "\"}";
+            using (plain = new PlainServer(path => path == "/f1" ? one : path == "/f2" ? two : System.Text.Encoding.UTF8.GetBytes("{\"success\":\"true\",\"res_list\":["
+                + item("f1", "", plain.Url + "/f1") + "," + item("f2", "", plain.Url + "/f2") + "," + item("f3", "gone", unreachable) + "]}")))
+            using (HelperHost host = new HelperHost(dir, args: new[] { StandIn.Link("{\"uploadOrDownload\":false,\"file_name\":\"bag70\",\"localFile\":\"" + plain.Url
+                + "\",\"url\":\"" + plain.Url + "/bags?obj_id_int\",\"type\":\"1\",\"obj_id_int\":\"70\"}") }))
+            {
+                host.WaitStatus("bag70", HelperConfig.PausedStatusId, 60);
+                Assert.Equal(one, File.ReadAllBytes(Path.Combine(dir, "download", "bag70", "f1.txt")));
+                Assert.Equal(two, File.ReadAllBytes(Path.Combine(dir, "download", "bag70", "f2.txt")));
+                Assert.Equal(2L, BagsDone(host.Form.DbPath));
+            }
         }
 
         [Fact]

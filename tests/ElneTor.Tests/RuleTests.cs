@@ -70,6 +70,15 @@ namespace ElneTor.Tests
             Assert.Equal(0, download.PerformDownload(url, path, md5, string.Empty));
             Assert.Equal(served, File.ReadAllBytes(path));
 
+            // a server that ignores the range sends it all, and the part is written afresh
+            using (PlainServer plain = new PlainServer(p => served))
+            {
+                File.WriteAllBytes(path, served.Take(100000).ToArray());
+                File.WriteAllText(path + ".txt", md5);
+                Assert.Equal(0, download.PerformDownload(plain.Url + "/checked.bin", path, md5, string.Empty));
+                Assert.Equal(served, File.ReadAllBytes(path));
+            }
+
             // a file that does not match the md5 given fails the check
             File.Delete(path);
             Assert.Equal(-3, download.PerformDownload(url, path, "0123456789abcdef0123456789abcdef", string.Empty));

@@ -20,10 +20,7 @@ namespace ElneTor.Tests
 
         public StandIn()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = PlainServer.FreePort();
             Server = new StandInServer(port, HelperHost.NewDir(), BucketHost,
                 "127.0.0.1:2121:elnetor:elnetor-pass", "127.0.0.1:2222:elnetor:elnetor-pass");
             Server.Start();
@@ -57,12 +54,12 @@ namespace ElneTor.Tests
         }
 
         /// <summary>An upload link; oss chooses object storage, else the ftp/sftp info named.</summary>
-        public string UploadLink(bool oss, string lanInfo = "ftpinfo")
+        public string UploadLink(bool oss, string lanInfo = "ftpinfo", string ossScheme = "http")
         {
             return Link("{\"filter\":[{\"disc\":\"数据文件\",\"content\":\"*.bin,txt\"}],\"ossCloudOrSftp\":" + (oss ? "true" : "false")
                 + ",\"uploadOrDownload\":true,\"confirmUploadInfo\":\"" + Url + "/confirmUploadInfo\",\"upload\":\"" + Url + "/upload\""
                 + ",\"cookieJson\":{\"person_id\":\"7\",\"identity_id\":\"5\",\"person_name\":\"张老师\",\"token\":\"t0k\"}"
-                + ",\"ossInfoUrl\":\"" + Url + "/ossinfo\",\"ossServer\":\"http://" + BucketHost + ":" + Server.Port + "/\""
+                + ",\"ossInfoUrl\":\"" + Url + "/ossinfo\",\"ossServer\":\"" + ossScheme + "://" + BucketHost + ":" + Server.Port + "/\""
                 + ",\"sftpInfoUrl\":\"" + Url + "/" + lanInfo + "\",\"secTranster\":\"" + Url + "/secTransfer?md5=\""
                 + ",\"type\":\"2\",\"upload_type\":\"1\",\"obj_id_int\":\"900\"}");
         }
@@ -80,6 +77,59 @@ namespace ElneTor.Tests
         public void Dispose()
         {
             Server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A bare HTTP server on loopback that answers every request with 200 and the bytes the
+    /// function gives for its path and query, ignoring Range as some servers do.
+    /// </summary>
+    public sealed class PlainServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly System.Threading.Thread accept;
+        public readonly string Url;
+
+        public PlainServer(Func<string, byte[]> answer)
+        {
+            Url = "http://127.0.0.1:" + FreePort();
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            accept = new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext c = listener.GetContext();
+                        byte[] body = answer(c.Request.RawUrl);
+                        c.Response.ContentLength64 = body.Length;
+                        c.Response.OutputStream.Write(body, 0, body.Length);
+                        c.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true };
+            accept.Start();
+        }
+
+        /// <summary>A loopback port nothing listens on.</summary>
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            listener.Close();
+            accept.Join(3000);
         }
     }
 

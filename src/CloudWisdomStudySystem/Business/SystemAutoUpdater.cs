@@ -99,8 +99,8 @@ namespace CloudWisdomStudySystem.Business
                                 if (System.Windows.Forms.DialogResult.Yes == System.Windows.Forms.MessageBox.Show(Resources.WhetherUpdate, Resources.TooltipString, MessageBoxButtons.YesNo))
                                 {
                                     Process.Start(tempFilePath, currentDirPath);
+                                    startUpdate = true;
                                 }
-                                startUpdate = true;
                             }
                         }
                     }

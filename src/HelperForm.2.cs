@@ -210,10 +210,14 @@ namespace ElneTor
                             #region oss服务器解析 用于构建buckname
 
 
-                            // 去掉http://
+                            // 去掉http://或https://
                             if (ossServer.StartsWith("http://"))
                             {
                                 ossServer = ossServer.Substring("http://".Length);
+                            }
+                            else if (ossServer.StartsWith("https://"))
+                            {
+                                ossServer = ossServer.Substring("https://".Length);
                             }
 
                             if ((stringIndex = ossServer.IndexOf(".")) != -1)
@@ -272,7 +276,7 @@ namespace ElneTor
                                     // The cookie header is rebuilt from the task string's own
                                     // cookie fields. The person name is URL-encoded so that spaces
                                     // or non-ASCII characters cannot break the header.
-                                    panel.UcTaskInfo.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_ame={3};",
+                                    panel.UcTaskInfo.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_name={3};",
                                                 sers.Cookie.PersonId, sers.Cookie.IdentityId, sers.Cookie.Token, HttpUtility.UrlEncode(sers.Cookie.PersonName));
 
 
@@ -642,8 +646,10 @@ namespace ElneTor
                                         panel.UcTaskInfo.StatusId = HelperConfig.FinishedStatusId;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    InfoLog.write("sftp上传异常: " + ex.Message, true);
+                                    panel.ErrMsg = "局域上传异常,详查日志！";
                                 }
                                 finally
                                 {

@@ -102,10 +102,9 @@ namespace ElneTor
                                 string titileSuffix = string.Empty;
                                 foreach (Bag iBag in bagList.res_list)
                                 {
-                                    // Keys on title and format only, even for items whose save
-                                    // path later falls back to file_id. Two untitled items with
-                                    // the same format therefore count as duplicates.
-                                    titileSuffix = iBag.title + "." + iBag.res_format;
+                                    // Keys on the name the save path below uses: the title, or the
+                                    // file_id for an untitled item, with the format.
+                                    titileSuffix = (string.IsNullOrEmpty(iBag.title) ? iBag.file_id : iBag.title) + "." + iBag.res_format;
                                     if (allTitile.Contains(titileSuffix))
                                     {
                                         bHaveDup = true;

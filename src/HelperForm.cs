@@ -91,7 +91,7 @@ namespace ElneTor
                 //cookie信息
                 if (tmpObj.Cookie != null)
                 {
-                    task.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_ame={3};",
+                    task.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_name={3};",
                         tmpObj.Cookie.PersonId, tmpObj.Cookie.IdentityId, tmpObj.Cookie.Token, HttpUtility.UrlEncode(tmpObj.Cookie.PersonName));
                 }
                 //文件名

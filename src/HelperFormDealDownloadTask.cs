@@ -440,7 +440,7 @@ namespace ElneTor
                                         isDownloadServerUrlTotalGet = true;
                                         panel.ErrMsg = string.Empty;
                                         // The address arrives Base64-encoded UTF-8. Invalid Base64
-                                        // throws, and the bag ends silently in the catch below.
+                                        // throws, and the bag ends in the catch below, which logs it.
                                         if (!string.IsNullOrEmpty(urlEncoderStr))
 
                                             urlEncoderStr = Encoding.UTF8.GetString(Convert.FromBase64String(urlEncoderStr));
@@ -526,8 +526,9 @@ namespace ElneTor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                InfoLog.write("下载资源包出错: " + ex.Message, true);
             }
             return null;
         }
@@ -635,6 +636,8 @@ namespace ElneTor
                             }
                             if (task.OssServer.StartsWith("http://"))
                                 task.RemoteFile = task.OssServer;
+                            else if (task.OssServer.StartsWith("https://"))
+                                task.RemoteFile = "http://" + task.OssServer.Substring("https://".Length);
                             else
                                 task.RemoteFile = "http://" + task.OssServer;
                             // Files are grouped by the first two characters of TaskFileId, so an

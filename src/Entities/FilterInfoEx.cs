@@ -5,11 +5,12 @@ using System.Runtime.Serialization;
 namespace ElneTor.Entities
 {
     /// <summary>
-    /// The class is marked as a data contract, but its field carries no DataMember attribute.
+    /// 文件格式过滤器列表
     /// </summary>
     [DataContract]
     class FilterInfoEx
     {
+        [DataMember]
         private List<Filter> filter;
 
         public List<Filter> Filters

@@ -184,10 +184,11 @@ namespace ElneTor.Views
                             filterMatch = false;
                             foreach (var t in tmp)
                             {
-                                // Each entry's last four characters are taken as its extension, so
-                                // "动画|*.swf" yields ".swf". The file name is lower-cased but the
-                                // entry is not, so entries must be written in lower case to match.
-                                if (fileName.ToLower().EndsWith(t.TrimEnd(' ').Substring(t.Length - 4)))
+                                // Each entry's last four characters (after trailing spaces) are taken
+                                // as its extension, so "动画|*.swf" yields ".swf"; a shorter entry is
+                                // taken whole. The file name is lower-cased but the entry is not, so
+                                // entries must be written in lower case to match.
+                                if (fileName.ToLower().EndsWith(t.TrimEnd(' ').Substring(Math.Max(0, t.TrimEnd(' ').Length - 4))))
                                 {
                                     filterMatch = true;
                                     break;
@@ -244,6 +245,8 @@ namespace ElneTor.Views
                                 var icon_transparency = new Icon(icon, new Size(32, 32));
                                 imageList1.Images.Add(shortName, icon_transparency);
                                 item.ImageKey = shortName;
+                                icon_transparency.Dispose();
+                                icon.Dispose();
                             }
                             item.Text = shortName;
 
@@ -279,8 +282,8 @@ namespace ElneTor.Views
                                 {
                                     break;
                                 }
-                                dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                                showText = showText + (++mirroCount).ToString() + ": " + dir + "\r";
+                                var name = Path.GetFileName(filName);
+                                showText = showText + (++mirroCount).ToString() + ": " + name + "\r";
                             }
                             showText += "......\r\r";
                         }
@@ -288,8 +291,8 @@ namespace ElneTor.Views
                         {
                             foreach (var filName in repectFile)
                             {
-                                dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                                showText = showText + (++mirroCount).ToString() + ": " + dir + "\r";
+                                var name = Path.GetFileName(filName);
+                                showText = showText + (++mirroCount).ToString() + ": " + name + "\r";
                             }
                         }
 
@@ -308,8 +311,8 @@ namespace ElneTor.Views
                                 {
                                     break;
                                 }
-                                dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + dir + "\r";
+                                var name = Path.GetFileName(filName);
+                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + name + "\r";
                             }
                             tempTextReVal += "......\r\r";
                         }
@@ -317,8 +320,8 @@ namespace ElneTor.Views
                         {
                             foreach (var filName in ignoreFilesForDiff)
                             {
-                                dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + dir + "\r";
+                                var name = Path.GetFileName(filName);
+                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + name + "\r";
                             }
                         }
                         if (!string.IsNullOrEmpty(showText))
@@ -509,7 +512,7 @@ namespace ElneTor.Views
                         filterMatch = false;
                         foreach (var t in tmp)
                         {
-                            if (s.ToLower().EndsWith(t.TrimEnd(' ').Substring(t.Length - 4)))
+                            if (s.ToLower().EndsWith(t.TrimEnd(' ').Substring(Math.Max(0, t.TrimEnd(' ').Length - 4))))
                             {
                                 filterMatch = true;
                                 break;
@@ -557,6 +560,8 @@ namespace ElneTor.Views
                             var icon_transparency = new Icon(icon, new Size(32, 32));
                             imageList1.Images.Add(shortName, icon_transparency);
                             item.ImageKey = shortName;
+                            icon_transparency.Dispose();
+                            icon.Dispose();
                         }
                         item.Text = shortName;
 
@@ -718,7 +723,9 @@ namespace ElneTor.Views
                 // the previous call.
                 listView.LargeImageList.Images.Clear();                                
                 imgList.ColorDepth = ColorDepth.Depth32Bit;
+                ImageList oldList = listView.LargeImageList;
                 listView.LargeImageList = imgList;
+                oldList.Dispose();
                 // The whole rebuild shares one try, so a single bad item stops icons for the rest
                 // and is only logged.
                 foreach (ListViewItem item in listView.Items)
@@ -732,6 +739,8 @@ namespace ElneTor.Views
                         var icon_transparency = new Icon(icon, new Size(32, 32));
                         imgList.Images.Add(shortName, icon_transparency);
                         item.ImageKey = shortName;
+                        icon_transparency.Dispose();
+                        icon.Dispose();
                     }
                 }
             }

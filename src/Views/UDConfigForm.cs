@@ -189,6 +189,7 @@ namespace ElneTor.Views
             catch(Exception err)
             {
                 InfoLog.write("btnModifyConfig_Click发生异常: " + err.Message, true);
+                MessageBox.Show("保存设置失败: " + err.Message);
                 // tran is still null if the failure came before BeginTransaction, and then there
                 // is nothing to roll back.
                 if (tran != null)
@@ -198,6 +199,14 @@ namespace ElneTor.Views
             }
             finally
             {
+                if (tran != null)
+                {
+                    tran.Dispose();
+                }
+                if (cmd != null)
+                {
+                    cmd.Dispose();
+                }
                 if(conn != null)
                 {
                     conn.Close();
@@ -225,7 +234,7 @@ namespace ElneTor.Views
         {
             FolderBrowserDialog dlg = new FolderBrowserDialog();
             // The browser starts at the saved folder only if it still exists.
-            if (Directory.Exists(this.Config.DownloadFileSavePath))
+            if (this.Config != null && Directory.Exists(this.Config.DownloadFileSavePath))
             {
                 dlg.SelectedPath = this.Config.DownloadFileSavePath;
             }

@@ -105,6 +105,33 @@ namespace ElneTor.Tests
                 Assert.Contains(messages, m => m.Contains("为空文件"));
                 Assert.Contains(messages, m => m.Contains("不被助手支持文件") && m.Contains("other.doc"));
                 Assert.Empty(host.Ui(() => host.Field<List<UcTaskPanel>>("TaskPanels")));
+
+                // a dialog whose filter is still to be fetched takes a dropped file
+                host.Ui(() =>
+                {
+                    using (TaskAddForm unfetched = new TaskAddForm(null, s.Url + "/mediatypes"))
+                    {
+                        DataObject data = new DataObject(DataFormats.FileDrop, new[] { good });
+                        HelperHost.CallOn(unfetched, "TaskAddForm_DragDrop", unfetched, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link));
+                        Assert.Single(HelperHost.FieldOf<ListView>(unfetched, "listView1").Items);
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void AnHttpsStorageAddressAndANameWithQuotesAndAmpersandsArriveIntact()
+        {
+            string dir = HelperHost.NewDir();
+            string name = "r&d+1 #x \"q\".bin";
+            string file = NewFile(dir, name, 3000);
+            using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true, ossScheme: "https") }))
+            {
+                Pick(host, file).Wait();
+                TaskInfo task = host.WaitStatus(name, HelperConfig.FinishedStatusId, 60);
+                Assert.Equal(File.ReadAllBytes(file), Stored(task));
+                string named = "\"file_name\":\"r&d+1 #x \\\"q\\\".bin\"";
+                HelperHost.WaitFor(() => s.Server.Reports().Count(r => r.Contains(task.TaskFileId) && r.Contains(named)) == 2, 10, "both reports with the name");
             }
         }
     

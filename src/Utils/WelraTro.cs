@@ -1013,7 +1013,7 @@ namespace ElneTor.Utils
                 bytesRead = fs.Read(buffer, 0, bufferLength);
                 if (fs.Position > endPos)
                 {
-                    bytesRead = endPos - (fs.Position - bufferLength);
+                    bytesRead = endPos - (fs.Position - bytesRead) + 1;
                 }
                 reqStream.Write(buffer, 0, (int)bytesRead);
 
@@ -1172,6 +1172,17 @@ namespace ElneTor.Utils
                 {
                     reqStream.Close();
                 }
+            }
+
+            // 分片未完整写入(暂停或读写异常)时不提交,以免残缺的分片被记为已上传
+            if (readSum != endPos - startPos + 1)
+            {
+                if (!breadCone)
+                {
+                    panel.UcTaskInfo.UDCount -= (ulong)readSum;
+                }
+                request.Abort();
+                return false;
             }
 
             HttpWebResponse res = null;
@@ -2222,6 +2233,13 @@ namespace ElneTor.Utils
                 {
                     reqStream.Close();
                 }
+            }
+
+            // 分片未完整写入(暂停或读写异常)时不提交,以免残缺的分片被记为已上传
+            if (nTotalCount != endPos - startPos + 1)
+            {
+                request.Abort();
+                return false;
             }
 
             HttpWebResponse res = null;

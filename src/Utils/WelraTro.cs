@@ -381,11 +381,17 @@ namespace ElneTor.Utils
                         string infoReturn = string.Empty;
                         result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
                         SignatureReturn retrunSignInfo = null;
-                        GetSignatureInfos(infoReturn, ref retrunSignInfo);
-                        foreach (Signature sign in retrunSignInfo.SignatureList)
+                        if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
                         {
-                            signature = sign.SignatureDetail;
-                            signatureTime = sign.Date_Time;
+                            result = 4;
+                        }
+                        else
+                        {
+                            foreach (Signature sign in retrunSignInfo.SignatureList)
+                            {
+                                signature = sign.SignatureDetail;
+                                signatureTime = sign.Date_Time;
+                            }
                         }
                     }
                     else
@@ -420,6 +426,10 @@ namespace ElneTor.Utils
             }
             catch (Exception e)
             {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
                 InfoLog.write("get_assign发生异常: " + e.Message, true);
                 return false;
             }
@@ -861,10 +871,13 @@ namespace ElneTor.Utils
             }
             catch (WebException e)
             {
-                Stream receiveStream0 = e.Response.GetResponseStream();
-                string result0 = this.get_httpResult(receiveStream0);
+                if (e.Response != null)
+                {
+                    Stream receiveStream0 = e.Response.GetResponseStream();
+                    string result0 = this.get_httpResult(receiveStream0);
 
-                errMsg = result0;
+                    errMsg = result0;
+                }
                 return "";
             }
 
@@ -912,11 +925,17 @@ namespace ElneTor.Utils
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
                 SignatureReturn retrunSignInfo = null;
-                GetSignatureInfos(infoReturn, ref retrunSignInfo);
-                foreach (Signature sign in retrunSignInfo.SignatureList)
+                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
                 {
-                    signature = sign.SignatureDetail;
-                    signatureTime = sign.Date_Time;
+                    result = 4;
+                }
+                else
+                {
+                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    {
+                        signature = sign.SignatureDetail;
+                        signatureTime = sign.Date_Time;
+                    }
                 }
             }
             else
@@ -1030,10 +1049,13 @@ namespace ElneTor.Utils
             }
             catch (WebException e)
             {
-                Stream receiveStream0 = e.Response.GetResponseStream();
-                string info = this.get_httpResult(receiveStream0);
+                if (e.Response != null)
+                {
+                    Stream receiveStream0 = e.Response.GetResponseStream();
+                    string info = this.get_httpResult(receiveStream0);
 
-                errMsg = info;
+                    errMsg = info;
+                }
                 return false;
             }
 
@@ -1342,11 +1364,17 @@ namespace ElneTor.Utils
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
                 SignatureReturn retrunSignInfo = null;
-                GetSignatureInfos(infoReturn, ref retrunSignInfo);
-                foreach (Signature sign in retrunSignInfo.SignatureList)
+                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
                 {
-                    signature = sign.SignatureDetail;
-                    signatureTime = sign.Date_Time;
+                    result = 4;
+                }
+                else
+                {
+                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    {
+                        signature = sign.SignatureDetail;
+                        signatureTime = sign.Date_Time;
+                    }
                 }
             }
             else
@@ -1412,9 +1440,12 @@ namespace ElneTor.Utils
             }
             catch (WebException e)
             {
-                Stream receiveStream0 = e.Response.GetResponseStream();
-                string info = this.get_httpResult(receiveStream0);
-                InfoLog.write(info, true);
+                if (e.Response != null)
+                {
+                    Stream receiveStream0 = e.Response.GetResponseStream();
+                    string info = this.get_httpResult(receiveStream0);
+                    InfoLog.write(info, true);
+                }
                 errMsg = "网络异常,请稍后重试";
                 return null;
             }
@@ -1531,7 +1562,7 @@ namespace ElneTor.Utils
                 request.Proxy = null;
 
 
-                request.Headers.Add("");
+                request.Headers.Add("Cookie", this.CookieInfo);
                 response = request.GetResponse() as HttpWebResponse;
 
                 receiveStream = response.GetResponseStream();
@@ -2125,11 +2156,17 @@ namespace ElneTor.Utils
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
                 SignatureReturn retrunSignInfo = null;
-                GetSignatureInfos(infoReturn, ref retrunSignInfo);
-                foreach (Signature sign in retrunSignInfo.SignatureList)
+                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
                 {
-                    signature = sign.SignatureDetail;
-                    signatureTime = sign.Date_Time;
+                    result = 4;
+                }
+                else
+                {
+                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    {
+                        signature = sign.SignatureDetail;
+                        signatureTime = sign.Date_Time;
+                    }
                 }
             }
             else

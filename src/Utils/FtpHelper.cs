@@ -73,10 +73,9 @@ namespace ElneTor.Utils
 
             if (fileType[0] == '.')
             {
-                // The keys are opened for writing even though they are only read, so accounts
-                // without write access to HKCR get a SecurityException. That exception is outside
-                // the try and reaches the caller.
-                theKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(fileType, true);
+                // The keys are only read, so they are opened read-only; accounts without write
+                // access to HKCR can look icons up too.
+                theKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(fileType, false);
                 if (theKey != null)
                 {
                     typeName = theKey.GetValue("") as string;
@@ -86,7 +85,7 @@ namespace ElneTor.Utils
                     // If the extension key has no default value, typeName is null and the lookup
                     // becomes "\\DefaultIcon", which normally does not exist. It then falls back
                     // to shell32 icon 0.
-                    theKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(typeName + "\\DefaultIcon", true);
+                    theKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(typeName + "\\DefaultIcon", false);
                     if (theKey != null)
                     {
 
@@ -119,13 +118,15 @@ namespace ElneTor.Utils
             try
             {
                 int[] large = new int[] { 0 }, small = new int[] { 0 };
-                // Requests one icon of each size and keeps only the requested one. The other
-                // handle is never destroyed, and the Icon returned does not own its handle either.
+                // Requests one icon of each size and keeps a copy of the requested one, which owns
+                // its handle. Both extracted handles are destroyed.
                 Win32.ExtractIconEx(pathArray[0], int.Parse(pathArray[1]), large, small, 1);
 
                 IntPtr iconHandle = new IntPtr(isLarge ? large[0] : small[0]);
 
-                icon = Icon.FromHandle(iconHandle);
+                icon = (Icon)Icon.FromHandle(iconHandle).Clone();
+                Win32.DestroyIcon(new IntPtr(large[0]));
+                Win32.DestroyIcon(new IntPtr(small[0]));
             }
             catch
             {
@@ -135,7 +136,9 @@ namespace ElneTor.Utils
 
                 IntPtr iconHandle = new IntPtr(isLarge ? large[0] : small[0]);
 
-                icon = Icon.FromHandle(iconHandle);
+                icon = (Icon)Icon.FromHandle(iconHandle).Clone();
+                Win32.DestroyIcon(new IntPtr(large[0]));
+                Win32.DestroyIcon(new IntPtr(small[0]));
             }
             return icon;
         }
@@ -293,9 +296,8 @@ namespace ElneTor.Utils
                 Connect(uri, ftpUserID, ftpPassword);//连接 
                 reqFTP.Method = WebRequestMethods.Ftp.GetFileSize;
                 FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
-                // The response is never closed, so the control connection stays held until it is
-                // collected.
                 fileSize = response.ContentLength;
+                response.Close();
                 return fileSize;
             }
             catch
@@ -313,6 +315,7 @@ namespace ElneTor.Utils
                 reqFTP.Method = WebRequestMethods.Ftp.GetFileSize;
                 FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
                 fileSize = response.ContentLength;
+                response.Close();
                 return fileSize;
             }
             catch
@@ -332,13 +335,14 @@ namespace ElneTor.Utils
             string[] downloadFiles;
             StringBuilder result = new StringBuilder();
             FtpWebRequest reqFTP;
+            WebResponse response = null;
             try
             {
                 reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + ftpServerIP ));
                 reqFTP.UseBinary = true;
                 reqFTP.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
                 reqFTP.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
-                WebResponse response = reqFTP.GetResponse();
+                response = reqFTP.GetResponse();
                 // Listings are decoded as GB2312, so server names in other encodings come back
                 // garbled.
                 StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("GB2312"));
@@ -360,6 +364,8 @@ namespace ElneTor.Utils
             }
             catch (Exception ex)
             {
+                if (response != null)
+                    response.Close();
                 downloadFiles = null;
                 return downloadFiles;
             }
@@ -680,10 +686,9 @@ namespace ElneTor.Utils
                 {
                     throw new Exception("ftp信息为空");
                 }
-                // The result of the transfer is discarded, so this returns true even if the upload
-                // failed or was skipped because the remote file was already complete.
-                Upload(uploadInfo.Upload_ip, uploadInfo.Upload_username, uploadInfo.Upload_pass, ref info,uploadInfo.Upload_port);
-                flag = true;
+                // Returns the result of the transfer, so an upload that failed or was skipped
+                // because the remote file was already complete gives false.
+                flag = Upload(uploadInfo.Upload_ip, uploadInfo.Upload_username, uploadInfo.Upload_pass, ref info,uploadInfo.Upload_port);
             }
             catch (Exception exp)
             {
@@ -791,16 +796,18 @@ namespace ElneTor.Utils
                 uri = "ftp://" + ftpServerIP + "/" + fileName;
             else
                 uri = "ftp://" + ftpServerIP + "/" + path + fileName;
+            FileStream outputStream = null;
+            FtpWebResponse response = null;
             try
             {
-                // Always overwrites the local file and offers no resume. Streams are closed only
-                // on success, so a failure leaves the output file open until collection.
-                FileStream outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
+                // Always overwrites the local file and offers no resume. On a failure the output
+                // file and the response are closed in the catch.
+                outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Create);
                 FtpWebRequest reqFtp = (FtpWebRequest)FtpWebRequest.Create(new Uri(uri));
                 reqFtp.Method = WebRequestMethods.Ftp.DownloadFile;
                 reqFtp.UseBinary = true;
                 reqFtp.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
-                FtpWebResponse response = (FtpWebResponse)reqFtp.GetResponse();
+                response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
                 long cl = response.ContentLength;
                 int bufferSize = 2048;
@@ -819,6 +826,10 @@ namespace ElneTor.Utils
             catch
             {
                 flag = false;
+                if (outputStream != null)
+                    outputStream.Close();
+                if (response != null)
+                    response.Close();
             }
             return flag;
         }
@@ -1052,6 +1063,7 @@ namespace ElneTor.Utils
             bool success = true;
             FtpWebRequest reqFtp = null;
             FileStream outputStream = null;
+            FtpWebResponse response = null;
             long lStartPos = -1;
             try
             {
@@ -1089,7 +1101,7 @@ namespace ElneTor.Utils
                 reqFtp.UseBinary = true;
                 reqFtp.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
 
-                FtpWebResponse response = (FtpWebResponse)reqFtp.GetResponse();
+                response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
                 long cl = response.ContentLength;
                 int bufferSize = 2048;
@@ -1137,6 +1149,11 @@ namespace ElneTor.Utils
                     outputStream.Close();
                     outputStream = null;
                 }
+
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
             return success;
         }
@@ -1168,10 +1185,8 @@ namespace ElneTor.Utils
                 // The first two arguments are TaskInfo.LocalFile as the FTP URL and RemoteFile as
                 // the local path, in the order of the overload that takes the parameters
                 // fileFtpUrl and filePath. The server address in uploadInfo is not used, because
-                // the URL already contains it. The return value is ignored, so flag is true
-                // whenever decoding succeeded.
-                Download(info.LocalFile, info.RemoteFile, uploadInfo.Upload_username, uploadInfo.Upload_pass, ref info);
-                flag = true;
+                // the URL already contains it. flag is the result of the transfer.
+                flag = Download(info.LocalFile, info.RemoteFile, uploadInfo.Upload_username, uploadInfo.Upload_pass, ref info);
             }
             catch (Exception exp)
             {

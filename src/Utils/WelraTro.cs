@@ -521,12 +521,14 @@ namespace ElneTor.Utils
                 }
 
                 InfoLog.write("获取Etag异常: " + e.Message + "_info: " + errMsg, true);
-
+                // 服务器未接收,已发送的字节不算已上传
+                panel.UcTaskInfo.UDCount = 0;
                 return false;
             }
             catch (Exception e)
             {
                 InfoLog.write("web.GetResponse1发生异常: " + e.Message, true);
+                panel.UcTaskInfo.UDCount = 0;
                 return false;
             }
 
@@ -537,6 +539,7 @@ namespace ElneTor.Utils
 
                 if (Etag == "")
                 {
+                    panel.UcTaskInfo.UDCount = 0;
                     return false;
                 }
             }

@@ -90,6 +90,11 @@ namespace ElneTor.StandIn
 
         int PutObject(HttpListenerRequest req, HttpListenerResponse res, string objectFile)
         {
+            if (RefuseObjects)
+            {
+                Drain(req);
+                return XmlError(res, 500, "InternalError", "objects are refused on purpose");
+            }
             string tmp = objectFile + "." + Guid.NewGuid().ToString("N") + TempSuffix;
             string md5;
             long length = Receive(req, tmp, out md5);

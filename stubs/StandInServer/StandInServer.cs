@@ -50,6 +50,8 @@ namespace ElneTor.StandIn
         public int ChunkDelayMs { get; set; }
         /// <summary>Part uploads with this part number are refused (0: none), as a broken link would.</summary>
         public int FailPartNumber { get; set; }
+        /// <summary>True: whole-object uploads are refused, as a broken link would.</summary>
+        public bool RefuseObjects { get; set; }
         /// <summary>Every request handled: method, url, Range header and status.</summary>
         public readonly List<string> Requests = new List<string>();
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ElneTor.Entities;
@@ -78,6 +79,29 @@ namespace ElneTor.Tests
                 HelperHost.WaitFor(() => s.Server.Reports().Any(r => r.StartsWith("/upload") && r.Contains(task.TaskFileId)), 10, "the completion report");
                 Assert.Contains(s.Server.Reports(), r => r.StartsWith("/confirmUploadInfo") && r.Contains("add_upload_list") && r.Contains(task.TaskFileId));
                 HelperHost.WaitFor(() => host.Ui(() => host.Field<TabPage>("tabPage3").Text) == "上传记录(1)", 10, "the upload record");
+            }
+        }
+
+        [Fact]
+        public void ASmallFileTheStorageRefusesIsPausedAndNotReportedDone()
+        {
+            string dir = HelperHost.NewDir();
+            string file = NewFile(dir, "refused.bin", 100 * 1024);
+            s.Server.RefuseObjects = true;
+            try
+            {
+                using (HelperHost host = new HelperHost(dir, args: new[] { s.UploadLink(true) }))
+                {
+                    Pick(host, file).Wait();
+                    TaskInfo task = host.WaitStatus("refused.bin", HelperConfig.PausedStatusId, 60);
+                    Thread.Sleep(1000);
+                    Assert.Equal(HelperConfig.PausedStatusId, task.StatusId);
+                    Assert.DoesNotContain(s.Server.Reports(), r => r.StartsWith("/upload") && r.Contains(task.TaskFileId));
+                }
+            }
+            finally
+            {
+                s.Server.RefuseObjects = false;
             }
         }
 

@@ -10,8 +10,6 @@ namespace ElneTor.Utils
         public static extern int CoInitialize(IntPtr pvReserved);
         [DllImport("shell32.dll")]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
-        [DllImport("user32.dll")]
-        public static extern bool DestroyIcon(IntPtr hIcon);
 
         [StructLayout(LayoutKind.Sequential)]
         public struct SHFILEINFO
@@ -44,7 +42,7 @@ namespace ElneTor.Utils
             IntPtr _IconIntPtr = SHGetFileInfo("", 0, ref _SHFILEINFO, (uint)Marshal.SizeOf(_SHFILEINFO), (uint)SHGFI.SHGFI_ICON | (uint)SHGFI.SHGFI_LARGEICON);
             if (_IconIntPtr.Equals(IntPtr.Zero)) return null;
             Icon _Icon = (Icon)System.Drawing.Icon.FromHandle(_SHFILEINFO.hIcon).Clone();
-            DestroyIcon(_SHFILEINFO.hIcon);
+            FtpHelper.Win32.DestroyIcon(_SHFILEINFO.hIcon);
             return _Icon;
         }
     }

@@ -242,7 +242,7 @@ namespace ElneTor
                             #endregion
 
 
-                            WelraTro ds = new WelraTro(ossServer, endPoint);
+                            OssHelper ds = new OssHelper(ossServer, endPoint);
                             ds.UpdateTaskInfo = new UpdateTaskInfo(UpdateTaskInfo);
                             ds.DeleUpdateOssUploadInfo = new UpdateOssUploadInfo(ProcUpdateOssUploadInfo);
 

@@ -18,7 +18,7 @@ using System.Runtime.Serialization.Json;
 
 namespace ElneTor.Utils
 {
-    public class WelraTro
+    public class OssHelper
     {
 
         public DeleUtils.UpdateTaskInfo UpdateTaskInfo;
@@ -142,7 +142,7 @@ namespace ElneTor.Utils
         /// </summary>
         /// <param name="host"></param>
         /// <param name="ossActionBaseURI"></param>
-        public WelraTro(string host = "", string ossActionBaseURI = "")
+        public OssHelper(string host = "", string ossActionBaseURI = "")
         {
             this.CookieInfo = string.Empty;
 
@@ -2578,5 +2578,5 @@ namespace ElneTor.Utils
 
             return true;
         }
-    } //WelraTro
+    } //OssHelper
 }

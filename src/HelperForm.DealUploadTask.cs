@@ -120,7 +120,7 @@ namespace ElneTor
                                         // 序列化
                                         object serReturnValue = null;
                                         SecTransferInfo info = null;
-                                        if (SerializeUtils.Serialize(ret, typeof(SecTransferInfo), ref serReturnValue, ref errMsg) != 0)
+                                        if (SerializeUtils.Deserialize(ret, typeof(SecTransferInfo), ref serReturnValue, ref errMsg) != 0)
                                         {
                                             InfoLog.write("序列化json出错," + ret + " " + errMsg);
                                         }
@@ -260,7 +260,7 @@ namespace ElneTor
                                 object serReturnValue = null;
                                 TaskStringEx sers = null;
                                 // 如果序列化任务信息出错
-                                if (SerializeUtils.Serialize(resourceList, typeof(TaskStringEx), ref serReturnValue, ref errMsg) != 0)
+                                if (SerializeUtils.Deserialize(resourceList, typeof(TaskStringEx), ref serReturnValue, ref errMsg) != 0)
                                 {
                                     throw new Exception("序列化ResourceList信息出错: " + errMsg);
                                 }

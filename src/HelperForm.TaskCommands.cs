@@ -48,7 +48,7 @@ namespace ElneTor
 
                 Bag_List bagList = null;
                 object ret = null;
-                if (SerializeUtils.Serialize(downResStr, typeof(Bag_List), ref ret, ref errMsg) == 0)
+                if (SerializeUtils.Deserialize(downResStr, typeof(Bag_List), ref ret, ref errMsg) == 0)
                 {
                     bagList = ret as Bag_List;
                     if (bagList == null)

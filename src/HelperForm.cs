@@ -39,7 +39,7 @@ namespace ElneTor
                 object deserializedObj = null;
                 string errorMessage = string.Empty;
                 TaskStringEx tmpObj = null;
-                if (SerializeUtils.Serialize(tmp.Trim(), typeof(TaskStringEx), ref deserializedObj, ref errorMessage) != 0)
+                if (SerializeUtils.Deserialize(tmp.Trim(), typeof(TaskStringEx), ref deserializedObj, ref errorMessage) != 0)
                 {
                     InfoLog.write(string.Format("{0}:序列化ResourceList信息出错: {1}",
                         ErrorCodeInfo.ErrorDealTaskExceptionOccurs, errorMessage), true);
@@ -188,7 +188,7 @@ namespace ElneTor
                         }
                         string decrypt = AESEncode.Decrypt(encodedUploadInfo, "YOUR-16-CHAR-KEY");
                         UploadInfo uploadInfo = null;
-                        if (SerializeUtils.Serialize(decrypt, typeof(UploadInfo), ref obj, ref errorMessage) != 0)
+                        if (SerializeUtils.Deserialize(decrypt, typeof(UploadInfo), ref obj, ref errorMessage) != 0)
                         {
                             InfoLog.write(string.Format("{0}:序列化信息出错{1}",
                                 ErrorCodeInfo.ErrorSerializeSftpInfoFailed, errorMessage), true);

@@ -409,7 +409,7 @@ namespace ElneTor
                             else
                             {
                                 object formatFileObj = null;
-                                if (SerializeUtils.Serialize(formatResponseMsg, typeof(FormatPaperInfo), ref formatFileObj, ref errInfo) != 0)
+                                if (SerializeUtils.Deserialize(formatResponseMsg, typeof(FormatPaperInfo), ref formatFileObj, ref errInfo) != 0)
                                 {
                                     panel.ErrMsg = "服务器返回格式化试卷信息异常！";
                                 }
@@ -654,7 +654,7 @@ namespace ElneTor
                             // decrypted and then parsed as JSON.
                             userInfoPasswd = AESEncode.Decrypt(task.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                             UploadInfo uploadInfo = null;
-                            if (SerializeUtils.Serialize(userInfoPasswd, typeof(UploadInfo), ref ossInfoObj, ref errMsg) != 0)
+                            if (SerializeUtils.Deserialize(userInfoPasswd, typeof(UploadInfo), ref ossInfoObj, ref errMsg) != 0)
                             {
                                 throw new Exception("序列化信息出错: " + errMsg);
                             }

@@ -678,7 +678,7 @@ namespace ElneTor.Utils
                 string infostr = AESEncode.Decrypt(info.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                 UploadInfo uploadInfo = null;
                 Object uploadObj = null;
-                int ret = SerializeUtils.Serialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
+                int ret = SerializeUtils.Deserialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
                 if (ret != 0)
                     throw new Exception("序列化信息出错: " + errMsg);
                 uploadInfo = uploadObj as UploadInfo;
@@ -713,7 +713,7 @@ namespace ElneTor.Utils
                 string infostr = AESEncode.Decrypt(panel.UcTaskInfo.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                 UploadInfo uploadInfo = null;
                 Object uploadObj = null;
-                int ret = SerializeUtils.Serialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
+                int ret = SerializeUtils.Deserialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
                 if (ret != 0)
                     throw new Exception("序列化信息出错: " + errMsg);
                 uploadInfo = uploadObj as UploadInfo;
@@ -1174,7 +1174,7 @@ namespace ElneTor.Utils
                 string infostr = AESEncode.Decrypt(info.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                 UploadInfo uploadInfo = null;
                 Object uploadObj = null;
-                int ret = SerializeUtils.Serialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
+                int ret = SerializeUtils.Deserialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
                 if (ret != 0)
                     throw new Exception("序列化信息出错: " + errMsg);
                 uploadInfo = uploadObj as UploadInfo;
@@ -1208,7 +1208,7 @@ namespace ElneTor.Utils
                 string infostr = AESEncode.Decrypt(panel.UcTaskInfo.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                 UploadInfo uploadInfo = null;
                 Object uploadObj = null;
-                int ret = SerializeUtils.Serialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
+                int ret = SerializeUtils.Deserialize(infostr, typeof(UploadInfo), ref uploadObj, ref errMsg);
                 if (ret != 0)
                     throw new Exception("序列化信息出错: " + errMsg);
                 uploadInfo = uploadObj as UploadInfo;

@@ -10,7 +10,7 @@ namespace ElneTor.Utils
         /// <summary>
         /// 把json反序列化为type的实例(实体都是DataContract),成功返回0
         /// </summary>
-        public static int Serialize(string json, Type type, ref object obj, ref string errMsg)
+        public static int Deserialize(string json, Type type, ref object obj, ref string errMsg)
         {
             try
             {

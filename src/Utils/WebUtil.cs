@@ -526,7 +526,7 @@ namespace ElneTor.Utils
                 object jsonResultInfo = null;
                 // The reply must parse as SuccessInfo with success true. A parse error or success
                 // false becomes 4, and the server's info text is logged.
-                if (SerializeUtils.Serialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
                 {
                     throw new System.Exception("序列化新建上传任务返回json异常: " + errMsg);
                 }
@@ -632,7 +632,7 @@ namespace ElneTor.Utils
                 InfoLog.write("提交新建上传任务信息, json: " + retJson);
                 SuccessInfo successInfo = null;
                 object jsonResultInfo = null;
-                if (SerializeUtils.Serialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
                 {
                     throw new System.Exception("序列化新建上传任务返回json异常: " + errMsg);
                 }
@@ -786,7 +786,7 @@ namespace ElneTor.Utils
                 InfoLog.write("提交新建上传任务信息, json: " + retJson);
                 SuccessInfo successInfo = null;
                 object jsonResultInfo = null;
-                if (SerializeUtils.Serialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
                 {
                     throw new System.Exception("序列化新建上传任务返回json异常: " + errMsg);
                 }
@@ -846,7 +846,7 @@ namespace ElneTor.Utils
                 InfoLog.write("提交新建上传任务信息, json: " + retJson);
                 SuccessInfo successInfo = null;
                 object jsonResultInfo = null;
-                if (SerializeUtils.Serialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
                 {
                     throw new System.Exception("序列化新建上传任务返回json异常: " + errMsg);
                 }
@@ -883,7 +883,7 @@ namespace ElneTor.Utils
                 InfoLog.write("提交任务状态信息, json: " + retJson);
                 SuccessInfo successInfo = null;
                 object jsonResultInfo = null;
-                if (SerializeUtils.Serialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(retJson, typeof(SuccessInfo), ref jsonResultInfo, ref errMsg) != 0)
                 {
                     throw new System.Exception("序列化提交任务状态信息返回json异常: " + errMsg);
                 }

@@ -769,7 +769,7 @@ namespace ElneTor.Views
                 {
                     MediaTypes mediaTypesModel = null;
                     object obj = null;
-                    if ((reVal = SerializeUtils.Serialize(responseStr, typeof(MediaTypes), ref obj, ref returnMsg)) == 0)
+                    if ((reVal = SerializeUtils.Deserialize(responseStr, typeof(MediaTypes), ref obj, ref returnMsg)) == 0)
                     {
                         mediaTypesModel = obj as MediaTypes;
                         if (mediaTypesModel != null && 

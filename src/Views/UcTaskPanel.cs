@@ -85,7 +85,7 @@ namespace ElneTor.Views
                 string errMsg = string.Empty;
                 object obj = null;
                 string infostr = AESEncode.Decrypt(this.UcTaskInfo.UserInfoCrypted, "YOUR-16-CHAR-KEY");
-                if (SerializeUtils.Serialize(infostr, typeof(UploadInfo), ref obj, ref errMsg) != 0)
+                if (SerializeUtils.Deserialize(infostr, typeof(UploadInfo), ref obj, ref errMsg) != 0)
                 {
                     throw new Exception("序列化信息出错: " + errMsg);
                 }

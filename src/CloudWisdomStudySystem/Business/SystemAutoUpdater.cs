@@ -55,7 +55,7 @@ namespace CloudWisdomStudySystem.Business
                     {
                         message = "版本信息文件内容为空";
                     }
-                    else if (SerializeUtils.Serialize(abc, typeof(VersionInfo), ref serObj, ref message) == 0)
+                    else if (SerializeUtils.Deserialize(abc, typeof(VersionInfo), ref serObj, ref message) == 0)
                     {
                         updateInfo = serObj as VersionInfo;
                         if (VersionCompareUtil.CompareVersion(config.VersionCode, updateInfo.VersionCode) > 0)

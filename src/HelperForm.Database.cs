@@ -484,7 +484,7 @@ insert into T_HelperConfig values('UrlAppend', '');";
         /// <summary>
         /// 已上传的分片: 最大分片号、分片的CompleteMultipartUpload xml和uploadId; 没有时返回false
         /// </summary>
-        public bool GetMaxOssUploadPortNumber(int taskId, ref int partNumber, ref string partXml, ref string uploadId)
+        public bool GetMaxOssUploadPartNumber(int taskId, ref int partNumber, ref string partXml, ref string uploadId)
         {
             try
             {

@@ -485,7 +485,7 @@ namespace ElneTor
                                         while (index <= Config.RetryMaxTimes)
                                         {
                                             // 无缓存 则 Initiate新建一个Upload 
-                                            if (!GetMaxOssUploadPortNumber(panel.UcTaskInfo.TaskFileUniqueId, ref ds.UploadedPartNumber, ref ds.UploadedPartXml, ref ds.PreUploadID))
+                                            if (!GetMaxOssUploadPartNumber(panel.UcTaskInfo.TaskFileUniqueId, ref ds.UploadedPartNumber, ref ds.UploadedPartXml, ref ds.PreUploadID))
                                             {
                                                 ds.UploadedPartNumber = 0;
                                                 ds.UploadedPartXml = string.Empty;
@@ -546,7 +546,7 @@ namespace ElneTor
                                         while (true)
                                         {
                                             // 无缓存 则 Initiate新建一个Upload 
-                                            if (!GetMaxOssUploadPortNumber(panel.UcTaskInfo.TaskFileUniqueId, ref ds.UploadedPartNumber, ref ds.UploadedPartXml, ref ds.PreUploadID))
+                                            if (!GetMaxOssUploadPartNumber(panel.UcTaskInfo.TaskFileUniqueId, ref ds.UploadedPartNumber, ref ds.UploadedPartXml, ref ds.PreUploadID))
                                             {
                                                 ds.UploadedPartNumber = 0;
                                                 ds.UploadedPartXml = string.Empty;

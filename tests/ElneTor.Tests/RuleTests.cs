@@ -24,12 +24,12 @@ namespace ElneTor.Tests
             {
                 int part = 0;
                 string xml = string.Empty, uploadId = string.Empty;
-                Assert.False(host.Form.GetMaxOssUploadPortNumber(41, ref part, ref xml, ref uploadId));
+                Assert.False(host.Form.GetMaxOssUploadPartNumber(41, ref part, ref xml, ref uploadId));
 
                 Assert.True(host.Form.ProcUpdateOssUploadInfo(41, 2, "\"B2\"", "UP1"));
                 Assert.True(host.Form.ProcUpdateOssUploadInfo(41, 1, "\"A1\"", "UP1"));
                 Assert.True(host.Form.ProcUpdateOssUploadInfo(42, 1, "\"C1\"", "UP2"));
-                Assert.True(host.Form.GetMaxOssUploadPortNumber(41, ref part, ref xml, ref uploadId));
+                Assert.True(host.Form.GetMaxOssUploadPartNumber(41, ref part, ref xml, ref uploadId));
                 Assert.Equal(2, part);
                 Assert.Equal("UP1", uploadId);
                 XmlDocument doc = new XmlDocument();

@@ -233,7 +233,7 @@ insert into T_HelperConfig values('UrlAppend', '');";
             info.UploadType = ReadString(reader, "l_UploadType");
             info.Type = ReadString(reader, "l_Type");
             info.BasePath = ReadString(reader, "l_BasePath");
-            info.FinishTransherationAtOnce = ReadString(reader, "l_FinishTransherationAtOnce");
+            info.FinishTransferAtOnce = ReadString(reader, "l_FinishTransherationAtOnce");
             info.FileFilter = ReadString(reader, "l_FileFilter");
             info.UserInfoCrypted = ReadString(reader, "l_UserInfoCrypted");
             info.CallBackParams = ReadString(reader, "l_CallBackParams");
@@ -331,13 +331,13 @@ insert into T_HelperConfig values('UrlAppend', '');";
                     conn.Open();
                     using (SQLiteTransaction tran = conn.BeginTransaction())
                     {
-                        Execute(conn, "insert into T_TaskInfo(" + TaskColumns + ", l_CreateTime) values(@TaskString, @TaskUniqueId, @UploadOrDownload, @TaskFileId, @TaskFileName, @LocalFile, @RemoteFile, @ConfirmTaskFileInfo, @ConfirmStatusInfo, @CookieInfo, @SftpInfoUrl, @OssInfoUrl, @OssServer, @OssCloudOrFtp, @UploadType, @Type, @BasePath, @FinishTransherationAtOnce, @FileFilter, @UserInfoCrypted, @CallBackParams, @CreateTime)",
+                        Execute(conn, "insert into T_TaskInfo(" + TaskColumns + ", l_CreateTime) values(@TaskString, @TaskUniqueId, @UploadOrDownload, @TaskFileId, @TaskFileName, @LocalFile, @RemoteFile, @ConfirmTaskFileInfo, @ConfirmStatusInfo, @CookieInfo, @SftpInfoUrl, @OssInfoUrl, @OssServer, @OssCloudOrFtp, @UploadType, @Type, @BasePath, @FinishTransferAtOnce, @FileFilter, @UserInfoCrypted, @CallBackParams, @CreateTime)",
                             "@TaskString", task.TaskString, "@TaskUniqueId", task.TaskUniqueId, "@UploadOrDownload", task.UploadOrDownload ? 1 : 0,
                             "@TaskFileId", task.TaskFileId, "@TaskFileName", task.TaskFileName, "@LocalFile", task.LocalFile, "@RemoteFile", task.RemoteFile,
                             "@ConfirmTaskFileInfo", task.ConfirmTaskFileInfo, "@ConfirmStatusInfo", task.ConfirmStatusInfo, "@CookieInfo", task.CookieInfo,
                             "@SftpInfoUrl", task.SftpInfoUrl, "@OssInfoUrl", task.OssInfoUrl, "@OssServer", task.OssServer, "@OssCloudOrFtp", task.OssCloudOrFtp ? 1 : 0,
                             "@UploadType", task.UploadType, "@Type", task.Type, "@BasePath", task.BasePath,
-                            "@FinishTransherationAtOnce", task.FinishTransherationAtOnce, "@FileFilter", task.FileFilter,
+                            "@FinishTransferAtOnce", task.FinishTransferAtOnce, "@FileFilter", task.FileFilter,
                             "@UserInfoCrypted", task.UserInfoCrypted, "@CallBackParams", task.CallBackParams, "@CreateTime", DateTime.Now.ToString("s"));
                         task.TaskFileUniqueId = (int)conn.LastInsertRowId;
                         Execute(conn, "insert into T_TaskExecuteInfo(l_TaskId, l_StatusId, l_UDCount, l_UDTotal, l_SecTransfered, l_UpdateTime) values(@id, @status, @count, @total, @sec, @time)",

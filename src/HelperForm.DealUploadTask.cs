@@ -68,7 +68,7 @@ namespace ElneTor
                     #region 执行秒传 一般客户端不会用这个功能
 
                     string secTransferUrl = string.Empty;
-                    secTransferUrl = panel.UcTaskInfo.FinishTransherationAtOnce;
+                    secTransferUrl = panel.UcTaskInfo.FinishTransferAtOnce;
                     // The instant-upload check is optional. Every failure along this path only
                     // logs, leaves bUseSecTransfer false, and the normal upload below runs
                     // instead.

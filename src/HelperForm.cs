@@ -125,7 +125,7 @@ namespace ElneTor
                 task.UploadType = tmpObj.UploadType;
                 task.Type = tmpObj.Type;
                 task.BasePath = tmpObj.BasePath;
-                task.FinishTransherationAtOnce = tmpObj.SecTranser;
+                task.FinishTransferAtOnce = tmpObj.SecTranser;
                 task.FileFilter = FormatFileFilter(tmpObj.Filters);
                 if (task.UploadOrDownload && string.IsNullOrEmpty(task.FileFilter))
                 {

@@ -21,7 +21,7 @@ namespace ElneTor.Entities
         public string UploadType { get; set; }
         public string Type { get; set; }
         public string BasePath { get; set; }
-        public string FinishTransherationAtOnce { get; set; }
+        public string FinishTransferAtOnce { get; set; }
         public string FileFilter { get; set; }
         public string UserInfoCrypted { get; set; }
         public string CallBackParams { get; set; }

@@ -26,7 +26,7 @@ namespace ElneTor
         //下载任务是否是第一个任务
         private bool FirstTimeAddForm = true;
         //正在选择上传文件
-        private bool SelectUploadFile = false;
+        private bool SelectingUploadFile = false;
         //退出状态上报线程
         private bool ExitDealingWithStatus = false;
         private bool WindowsStateShowing = true;
@@ -361,7 +361,7 @@ namespace ElneTor
         /// </summary>
         private bool ProcSelectUploadFile(TaskInfo task)
         {
-            SelectUploadFile = true;
+            SelectingUploadFile = true;
             try
             {
                 TaskAddForm form = new TaskAddForm(task.FileFilter);
@@ -380,7 +380,7 @@ namespace ElneTor
             }
             finally
             {
-                SelectUploadFile = false;
+                SelectingUploadFile = false;
             }
         }
 

@@ -231,7 +231,7 @@ namespace ElneTor
                     InfoLog.write(string.Format("启动文件选择对话框在: {0:D}",
                         start), true);
                     //选择上传文件
-                    if (!SelectUploadFile)
+                    if (!SelectingUploadFile)
                     {
                         this.Invoke(selectUploadFile, task);
                     }

@@ -13,9 +13,9 @@ namespace ElneTor.Utils
         public static string LogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElneTor.log");
 
         /// <summary>
-        /// flag为true的行另写到标准输出,便于在控制台跟踪
+        /// toConsole为true的行另写到标准输出,便于在控制台跟踪
         /// </summary>
-        public static void write(string msg, bool flag = false)
+        public static void write(string msg, bool toConsole = false)
         {
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now,
                 System.Threading.Thread.CurrentThread.ManagedThreadId, msg);
@@ -24,7 +24,7 @@ namespace ElneTor.Utils
                 try
                 {
                     File.AppendAllText(LogPath, line + Environment.NewLine);
-                    if (flag)
+                    if (toConsole)
                     {
                         Console.WriteLine(line);
                     }

@@ -1955,7 +1955,7 @@ namespace ElneTor.Utils
                 {
                     //* 使用GZip压缩数据
                     string t_json_new = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(signatureContent));
-                    buffer1 = ZipUtils.GZipCompressString2("sign_json=" + t_json_new);
+                    buffer1 = ZipUtils.GZipCompressString("sign_json=" + t_json_new);
                     InfoLog.write(string.Format("<{0}>", "sign_json=" + t_json_new), true);
                 }
                 else if (useBase64)

@@ -7,7 +7,7 @@ namespace ElneTor.Utils
         /// <summary>
         /// 字符串(UTF-8)的gzip压缩字节
         /// </summary>
-        public static byte[] GZipCompressString2(string text)
+        public static byte[] GZipCompressString(string text)
         {
             return GZipStream.CompressString(text);
         }

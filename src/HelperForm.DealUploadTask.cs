@@ -67,8 +67,7 @@ namespace ElneTor
                     }
                     #region 执行秒传 一般客户端不会用这个功能
 
-                    string secTransferUrl = string.Empty;
-                    secTransferUrl = panel.UcTaskInfo.FinishTransferAtOnce;
+                    string secTransferUrl = panel.UcTaskInfo.FinishTransferAtOnce;
                     // The instant-upload check is optional. Every failure along this path only
                     // logs, leaves bUseSecTransfer false, and the normal upload below runs
                     // instead.
@@ -252,32 +251,30 @@ namespace ElneTor
                             {
                                 // TaskString is Base64 of UTF-8 JSON. Invalid Base64 or JSON
                                 // throws here, and the outer catch pauses the task.
-                                byte[] resourceListBytes = Convert.FromBase64String(panel.UcTaskInfo.TaskString);
+                                byte[] taskJsonBytes = Convert.FromBase64String(panel.UcTaskInfo.TaskString);
 
                                 // 采用UTF-8的编码形式 
-                                string resourceList = System.Text.Encoding.GetEncoding("UTF-8").GetString(resourceListBytes);
+                                string taskJson = System.Text.Encoding.GetEncoding("UTF-8").GetString(taskJsonBytes);
                                 // 序列化 错误信息
                                 object serReturnValue = null;
-                                TaskStringEx sers = null;
+                                TaskStringEx taskStringEx = null;
                                 // 如果序列化任务信息出错
-                                if (SerializeUtils.Deserialize(resourceList, typeof(TaskStringEx), ref serReturnValue, ref errMsg) != 0)
+                                if (SerializeUtils.Deserialize(taskJson, typeof(TaskStringEx), ref serReturnValue, ref errMsg) != 0)
                                 {
                                     throw new Exception("序列化ResourceList信息出错: " + errMsg);
                                 }
 
-                                sers = (TaskStringEx)serReturnValue;
-
-                                TaskInfo info = new TaskInfo();
+                                taskStringEx = (TaskStringEx)serReturnValue;
 
 
-                                if (sers.Cookie != null)
+                                if (taskStringEx.Cookie != null)
                                 {
 
                                     // The cookie header is rebuilt from the task string's own
                                     // cookie fields. The person name is URL-encoded so that spaces
                                     // or non-ASCII characters cannot break the header.
                                     panel.UcTaskInfo.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_name={3};",
-                                                sers.Cookie.PersonId, sers.Cookie.IdentityId, sers.Cookie.Token, HttpUtility.UrlEncode(sers.Cookie.PersonName));
+                                                taskStringEx.Cookie.PersonId, taskStringEx.Cookie.IdentityId, taskStringEx.Cookie.Token, HttpUtility.UrlEncode(taskStringEx.Cookie.PersonName));
 
 
                                 }

@@ -26,7 +26,6 @@ namespace ElneTor
             int nTotalCount = panelLayout.Controls.Count;
             if (nTotalCount != 0)
             {
-                int nCount = panelLayout.Controls.Count;
                 if (nTotalCount > 0)
                 {
                     if (defaultClear)
@@ -36,7 +35,7 @@ namespace ElneTor
                             // The loop walks backwards because finished panels are removed with
                             // RemoveAt. Going forwards, each removal would shift the later panels
                             // down one index and skip one.
-                            for (int i = nCount; i > 0; i--)
+                            for (int i = nTotalCount; i > 0; i--)
                             {
                                 // The "as" cast has no null check in this branch, so every control
                                 // in the panel must be a UcTaskPanel.
@@ -153,7 +152,7 @@ namespace ElneTor
                             // In the unfinished branch panels are not removed from the control
                             // list or disposed here. Removal is left to the deleDeleteTaskPanel
                             // callback.
-                            for (int i = nCount; i > 0; i--)
+                            for (int i = nTotalCount; i > 0; i--)
                             {
                                 var ucPan = panelLayout.Controls[i - 1] as UcTaskPanel;
                                 if (ucPan.UcTaskInfo.StatusId != HelperConfig.FinishedStatusId)
@@ -657,7 +656,7 @@ namespace ElneTor
         }
 
         /// <summary>
-        /// 更新UcTaskPanelpanel
+        /// 更新UcTaskPanel
         /// </summary>
         /// <param name="panel">panel</param>
         /// <param name="ucpanels">ucTaskPanel集</param>

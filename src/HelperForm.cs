@@ -33,32 +33,32 @@ namespace ElneTor
                     beDealStr = beDealStr.Substring(0, beDealStr.Length - 1);
                 }
                 byte[] dealByte = Convert.FromBase64String(beDealStr);
-                string tmp = Encoding.GetEncoding("UTF-8").GetString(dealByte);
+                string taskJson = Encoding.GetEncoding("UTF-8").GetString(dealByte);
 
                 //字符串序列化      	
                 object deserializedObj = null;
                 string errorMessage = string.Empty;
-                TaskStringEx tmpObj = null;
-                if (SerializeUtils.Deserialize(tmp.Trim(), typeof(TaskStringEx), ref deserializedObj, ref errorMessage) != 0)
+                TaskStringEx taskStringEx = null;
+                if (SerializeUtils.Deserialize(taskJson.Trim(), typeof(TaskStringEx), ref deserializedObj, ref errorMessage) != 0)
                 {
                     InfoLog.write(string.Format("{0}:序列化ResourceList信息出错: {1}",
                         ErrorCodeInfo.ErrorDealTaskExceptionOccurs, errorMessage), true);
                     throw new Exception("序列化ResourceList信息出错: " + errorMessage);
                 }
-                tmpObj = (TaskStringEx)deserializedObj;
+                taskStringEx = (TaskStringEx)deserializedObj;
 
-                if (!tmpObj.UploadOrDownload)
+                if (!taskStringEx.UploadOrDownload)
                 {
                     //检查是否是重复的任务
 
                     string selectStr = string.Empty;
-                    if (string.IsNullOrEmpty(tmpObj.ObjIdInt))
+                    if (string.IsNullOrEmpty(taskStringEx.ObjIdInt))
                     {
                         selectStr = "select * from t_TaskInfo left join T_TaskExecuteInfo on T_TaskInfo.[l_TaskId] = T_TaskExecuteInfo.[l_TaskId] where T_TaskInfo.l_TaskString='" + beDealStr.Replace("'", "''") + "' and l_UploadOrDownload != 1";
                     }
                     else
                     {
-                        selectStr = "select * from t_TaskInfo left join T_TaskExecuteInfo on T_TaskInfo.[l_TaskId] = T_TaskExecuteInfo.[l_TaskId] where T_TaskInfo.l_TaskUniqueId='" + tmpObj.ObjIdInt.Replace("'", "''") + "' and l_UploadOrDownload != 1";
+                        selectStr = "select * from t_TaskInfo left join T_TaskExecuteInfo on T_TaskInfo.[l_TaskId] = T_TaskExecuteInfo.[l_TaskId] where T_TaskInfo.l_TaskUniqueId='" + taskStringEx.ObjIdInt.Replace("'", "''") + "' and l_UploadOrDownload != 1";
                     }
                     TaskInfo dealInfo = null;
                     if (!QueryRepeatedTask(DbPath, selectStr, ref dealInfo, ref errorMessage))
@@ -69,8 +69,7 @@ namespace ElneTor
                     {
                         if (dealInfo != null)
                         {
-                            DeleContinueDownloadWhenExist deleContinueDownload = new DeleContinueDownloadWhenExist(DeleContinueDownloadWhenExist);
-                            bool result = deleContinueDownload(dealInfo);
+                            bool result = DeleContinueDownloadWhenExist(dealInfo);
                             if (!result)
                             {
                                 InfoLog.write("用户选择不进行重新下载", true);
@@ -86,47 +85,47 @@ namespace ElneTor
                 task.TaskString = beDealStr;
 
                 //确定文件信息
-                task.ConfirmTaskFileInfo = tmpObj.ConfirmUploadInfo;
-                task.ConfirmStatusInfo = tmpObj.Upload;
+                task.ConfirmTaskFileInfo = taskStringEx.ConfirmUploadInfo;
+                task.ConfirmStatusInfo = taskStringEx.Upload;
                 //cookie信息
-                if (tmpObj.Cookie != null)
+                if (taskStringEx.Cookie != null)
                 {
                     task.CookieInfo = string.Format("person_id={0}; identity_id={1}; token={2}; person_name={3};",
-                        tmpObj.Cookie.PersonId, tmpObj.Cookie.IdentityId, tmpObj.Cookie.Token, HttpUtility.UrlEncode(tmpObj.Cookie.PersonName));
+                        taskStringEx.Cookie.PersonId, taskStringEx.Cookie.IdentityId, taskStringEx.Cookie.Token, HttpUtility.UrlEncode(taskStringEx.Cookie.PersonName));
                 }
                 //文件名
-                task.TaskFileName = tmpObj.FileName;
+                task.TaskFileName = taskStringEx.FileName;
                 //本地文件
-                task.LocalFile = tmpObj.LocalFile;
+                task.LocalFile = taskStringEx.LocalFile;
                 //远程文件
-                task.RemoteFile = tmpObj.RemoteFile;
+                task.RemoteFile = taskStringEx.RemoteFile;
                 //云局域类型
-                task.OssCloudOrFtp = tmpObj.OssCloudOrSftp;
+                task.OssCloudOrFtp = taskStringEx.OssCloudOrSftp;
                 //是否是上传
-                task.UploadOrDownload = tmpObj.UploadOrDownload;
+                task.UploadOrDownload = taskStringEx.UploadOrDownload;
                 //文件sftp信息地址
-                task.SftpInfoUrl = tmpObj.Sftpinfourl;
+                task.SftpInfoUrl = taskStringEx.Sftpinfourl;
                 //如果是上传则有文件信息路径OssInfoUrl
                 if (task.UploadOrDownload)
                 {
                     //如果是上传
-                    task.OssInfoUrl = tmpObj.OssInfoUrl;
+                    task.OssInfoUrl = taskStringEx.OssInfoUrl;
                 }
                 else
                 {
                     //如果是下载则下载文件路径依然存在Url中
-                    task.OssInfoUrl = tmpObj.Url;
+                    task.OssInfoUrl = taskStringEx.Url;
                 }
                 //服务器
-                task.OssServer = tmpObj.OssServer;
+                task.OssServer = taskStringEx.OssServer;
                 //对象的唯一标识
-                task.TaskUniqueId = tmpObj.ObjIdInt;
-                task.ObjectInfo = tmpObj;
-                task.UploadType = tmpObj.UploadType;
-                task.Type = tmpObj.Type;
-                task.BasePath = tmpObj.BasePath;
-                task.FinishTransferAtOnce = tmpObj.SecTranser;
-                task.FileFilter = FormatFileFilter(tmpObj.Filters);
+                task.TaskUniqueId = taskStringEx.ObjIdInt;
+                task.ObjectInfo = taskStringEx;
+                task.UploadType = taskStringEx.UploadType;
+                task.Type = taskStringEx.Type;
+                task.BasePath = taskStringEx.BasePath;
+                task.FinishTransferAtOnce = taskStringEx.SecTranser;
+                task.FileFilter = FormatFileFilter(taskStringEx.Filters);
                 if (task.UploadOrDownload && string.IsNullOrEmpty(task.FileFilter))
                 {
                     InfoLog.write(string.Format("{0}:文件过滤器为空",
@@ -207,12 +206,9 @@ namespace ElneTor
                 else
                 {
                     //如果下载的第一个任务已经被其他程序发起了
-                    if (this.FirstTimeAddForm)
-                    {
-                        this.FirstTimeAddForm = !FirstTimeAddForm;
-                    }
+                    this.FirstTimeAddForm = false;
                 }
-                task.CallBackParams = tmp.Trim();
+                task.CallBackParams = taskJson.Trim();
 
                 //加入等待下载的列表中
                 lock (lockDbOperation)
@@ -227,9 +223,8 @@ namespace ElneTor
 
                 if (task.UploadOrDownload)
                 {
-                    DateTime start = DateTime.Now;
                     InfoLog.write(string.Format("启动文件选择对话框在: {0:D}",
-                        start), true);
+                        DateTime.Now), true);
                     //选择上传文件
                     if (!SelectingUploadFile)
                     {

@@ -19,7 +19,6 @@ namespace ElneTor.Views
         {
             InitializeComponent();
             this.MaximizeBox = false;
-            this.listView1.LargeImageList = imageList1;
             // This pattern contains "*.*", so both browsing and dropping skip the file-type check.
             this.Filter = "所有文件*.*|*.*";
         }
@@ -28,7 +27,6 @@ namespace ElneTor.Views
         {
             InitializeComponent();
             this.MaximizeBox = false;
-            this.listView1.LargeImageList = imageList1;
             this.Filter = filter;
         }
 
@@ -39,7 +37,6 @@ namespace ElneTor.Views
         {
             InitializeComponent();
             this.FilterUrl = filterUrl;           
-            this.listView1.LargeImageList = imageList1;
         }
 
         /// <summary>
@@ -148,7 +145,6 @@ namespace ElneTor.Views
                     {
                         ofd.Filter = ("所有支持文件|" + tmpStrAll + "|" + tmpStr);
                     }
-                    ofd.FilterIndex = 0;
                 }
             }
 
@@ -158,20 +154,20 @@ namespace ElneTor.Views
             ofd.FilterIndex = 1;
             ofd.Multiselect = true;
             var dir = string.Empty;
-            int mirroCount = -1;
-            bool isRepect = false;
+            int shownCount = -1;
+            bool isRepeat = false;
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 // The icons of existing items are rebuilt into this fresh list, and it becomes
                 // listView1.LargeImageList. Icons added below must go into the list the view is
                 // using, so this has to run first.
-                var imageList1 = new ImageList();
-                this.UpdateListViewIcon(listView1, ref imageList1);
+                var iconList = new ImageList();
+                this.UpdateListViewIcon(listView1, ref iconList);
 
                 bool filterMatch = false;
                 var tmp = Filter.Split(',');
                 var ignoreFilesForDiff = new List<string>();
-                var repectFile = new List<string>();
+                var repeatFile = new List<string>();
                 this.listView1.SuspendLayout();
                 foreach (string fileName in ofd.FileNames)
                 {
@@ -202,7 +198,7 @@ namespace ElneTor.Views
                         }
                         #endregion 不被助手支持的文件类型
                         #region 文件重复
-                        isRepect = false;
+                        isRepeat = false;
                         foreach (ListViewItem item in listView1.Items)
                         {
                             // Paths are compared without regard to case, to match Windows file
@@ -210,13 +206,13 @@ namespace ElneTor.Views
                             // list, so repeats within one selection are caught too.
                             if (string.Compare(item.Tag.ToString(), fileName, true) == 0)
                             {
-                                isRepect = true;
+                                isRepeat = true;
                                 break;
                             }
                         }
-                        if (isRepect)
+                        if (isRepeat)
                         {
-                            repectFile.Add(fileName);
+                            repeatFile.Add(fileName);
                             continue;
                         }
                         #endregion //文件重复
@@ -242,10 +238,10 @@ namespace ElneTor.Views
                             {
                                 // Icons are resized to 32x32 to match the ImageSize that
                                 // UpdateListViewIcon sets on the list.
-                                var icon_transparency = new Icon(icon, new Size(32, 32));
-                                imageList1.Images.Add(shortName, icon_transparency);
+                                var resizedIcon = new Icon(icon, new Size(32, 32));
+                                iconList.Images.Add(shortName, resizedIcon);
                                 item.ImageKey = shortName;
-                                icon_transparency.Dispose();
+                                resizedIcon.Dispose();
                                 icon.Dispose();
                             }
                             item.Text = shortName;
@@ -267,32 +263,32 @@ namespace ElneTor.Views
                 #region 提示
                 // Each category shows its count and at most three names. For 5 duplicates the text
                 // is the header, names 1 to 3, then "......".
-                if (repectFile.Count > 0 || ignoreFilesForDiff.Count > 0)
+                if (repeatFile.Count > 0 || ignoreFilesForDiff.Count > 0)
                 {
-                    mirroCount = 0;
+                    shownCount = 0;
                     string showText = string.Empty;
-                    if (repectFile.Count > 0)
+                    if (repeatFile.Count > 0)
                     {
-                        showText = string.Format("文件重复: {0}个\r", repectFile.Count);
-                        if (repectFile.Count > 3)
+                        showText = string.Format("文件重复: {0}个\r", repeatFile.Count);
+                        if (repeatFile.Count > 3)
                         {
-                            foreach (var filName in repectFile)
+                            foreach (var filePath in repeatFile)
                             {
-                                if (mirroCount == 3)
+                                if (shownCount == 3)
                                 {
                                     break;
                                 }
-                                var name = Path.GetFileName(filName);
-                                showText = showText + (++mirroCount).ToString() + ": " + name + "\r";
+                                var name = Path.GetFileName(filePath);
+                                showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                             }
                             showText += "......\r\r";
                         }
                         else
                         {
-                            foreach (var filName in repectFile)
+                            foreach (var filePath in repeatFile)
                             {
-                                var name = Path.GetFileName(filName);
-                                showText = showText + (++mirroCount).ToString() + ": " + name + "\r";
+                                var name = Path.GetFileName(filePath);
+                                showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                             }
                         }
 
@@ -300,37 +296,36 @@ namespace ElneTor.Views
 
                     if (ignoreFilesForDiff.Count > 0)
                     {
-                        mirroCount = 0;
-                        string tempTextReVal = string.Empty;
-                        tempTextReVal = string.Format("不被助手支持文件： {0}个\r", ignoreFilesForDiff.Count);
+                        shownCount = 0;
+                        string unsupportedText = string.Format("不被助手支持文件： {0}个\r", ignoreFilesForDiff.Count);
                         if (ignoreFilesForDiff.Count > 3)
                         {
-                            foreach (var filName in ignoreFilesForDiff)
+                            foreach (var filePath in ignoreFilesForDiff)
                             {
-                                if (mirroCount == 3)
+                                if (shownCount == 3)
                                 {
                                     break;
                                 }
-                                var name = Path.GetFileName(filName);
-                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + name + "\r";
+                                var name = Path.GetFileName(filePath);
+                                unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                             }
-                            tempTextReVal += "......\r\r";
+                            unsupportedText += "......\r\r";
                         }
                         else
                         {
-                            foreach (var filName in ignoreFilesForDiff)
+                            foreach (var filePath in ignoreFilesForDiff)
                             {
-                                var name = Path.GetFileName(filName);
-                                tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + name + "\r";
+                                var name = Path.GetFileName(filePath);
+                                unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                             }
                         }
                         if (!string.IsNullOrEmpty(showText))
                         {
-                            showText += tempTextReVal;
+                            showText += unsupportedText;
                         }
                         else
                         {
-                            showText = tempTextReVal;
+                            showText = unsupportedText;
                         }
                     }
 
@@ -360,7 +355,7 @@ namespace ElneTor.Views
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
-            bool isFlagClearAll = true;//是否需要清空数据
+            bool closeForm = true;//是否关闭窗口
             try
             {
                 foreach (ListViewItem item in listView1.Items)
@@ -370,7 +365,7 @@ namespace ElneTor.Views
                 if (TaskFiles.Count == 0)
                 {
                     MessageBox.Show("您没有选择要上传的文件!");
-                    isFlagClearAll = false;
+                    closeForm = false;
                     return;
                 }
 
@@ -391,13 +386,13 @@ namespace ElneTor.Views
                     if ((TaskFiles.Count > (MaxCountForUpload - CurrentCountForUpload)))
                     {
                         #region 限制上传个数
-                        var dd = string.Format("您要上传的文件个数({0})超出当前资源包可上传文件个数({1})限制,\r\n可在列表中删除({2})个文件后再进行上传",
+                        var limitMessage = string.Format("您要上传的文件个数({0})超出当前资源包可上传文件个数({1})限制,\r\n可在列表中删除({2})个文件后再进行上传",
                             TaskFiles.Count,
                             MaxCountForUpload - CurrentCountForUpload,
                              TaskFiles.Count - (MaxCountForUpload - CurrentCountForUpload));
 
-                        MessageBox.Show(dd, "提示");
-                        isFlagClearAll = false;
+                        MessageBox.Show(limitMessage, "提示");
+                        closeForm = false;
                         #endregion
                     }
                     else
@@ -418,7 +413,7 @@ namespace ElneTor.Views
                 // On success, or after a logged exception, the form closes and TaskFiles keeps the
                 // paths. Otherwise the paths are dropped, so the next attempt does not add them
                 // twice.
-                if (isFlagClearAll)
+                if (closeForm)
                 {
                     this.Close();
                 }
@@ -438,8 +433,8 @@ namespace ElneTor.Views
                 // coordinates.
                 if (listView.GetItemAt(e.X, e.Y) != null)
                 {
-                    Point PointA = listView.PointToScreen(new Point(e.X, e.Y));
-                    this.contextMenuStrip1.Show(PointA.X, PointA.Y);
+                    Point screenPoint = listView.PointToScreen(new Point(e.X, e.Y));
+                    this.contextMenuStrip1.Show(screenPoint.X, screenPoint.Y);
                 }
             }
         }
@@ -488,16 +483,15 @@ namespace ElneTor.Views
             string[] path = (string[])e.Data.GetData(DataFormats.FileDrop, true);
 
             bool filterMatch = false;
-            var dir = string.Empty;
 
-            bool isRepect = false;
+            bool isRepeat = false;
 
-            var imageList1 = new ImageList();
-            this.UpdateListViewIcon(listView1, ref imageList1);
+            var iconList = new ImageList();
+            this.UpdateListViewIcon(listView1, ref iconList);
 
-            var repectFile = new List<string>();
+            var repeatFile = new List<string>();
             var ignoreFilesForDiff = new List<string>();
-            var mirroCount = 0;
+            var shownCount = 0;
             // Unlike browsing, a drop checks neither MaxCountForUpload nor updates LastChooseDir.
             // The limit is applied only in 开始上传.
             foreach (string s in path)
@@ -526,18 +520,18 @@ namespace ElneTor.Views
                     }
                     #endregion 不被助手支持的文件类型
                     #region 文件重复
-                    isRepect = false;
+                    isRepeat = false;
                     foreach (ListViewItem item in listView1.Items)
                     {
                         if (string.Compare(item.Tag.ToString(), s, true) == 0)
                         {
-                            isRepect = true;
+                            isRepeat = true;
                             break;
                         }
                     }
-                    if (isRepect)
+                    if (isRepeat)
                     {
-                        repectFile.Add(s);
+                        repeatFile.Add(s);
                         continue;
                     }
                     #endregion //文件重复
@@ -552,15 +546,14 @@ namespace ElneTor.Views
                         }
                         ListViewItem item = new ListViewItem();
                         item.Tag = s;
-                        dir = Path.GetDirectoryName(s);
                         var shortName = Path.GetFileName(s);
                         var icon = IconUtil.GetFileIcon(s);
                         if (icon != null && !string.IsNullOrEmpty(shortName))
                         {
-                            var icon_transparency = new Icon(icon, new Size(32, 32));
-                            imageList1.Images.Add(shortName, icon_transparency);
+                            var resizedIcon = new Icon(icon, new Size(32, 32));
+                            iconList.Images.Add(shortName, resizedIcon);
                             item.ImageKey = shortName;
-                            icon_transparency.Dispose();
+                            resizedIcon.Dispose();
                             icon.Dispose();
                         }
                         item.Text = shortName;
@@ -575,32 +568,32 @@ namespace ElneTor.Views
                 }
             }
             #region 提示
-            if (repectFile.Count > 0 || ignoreFilesForDiff.Count > 0)
+            if (repeatFile.Count > 0 || ignoreFilesForDiff.Count > 0)
             {
-                mirroCount = 0;
+                shownCount = 0;
                 string showText = string.Empty;
-                if (repectFile.Count > 0)
+                if (repeatFile.Count > 0)
                 {
-                    showText = string.Format("文件重复: {0}个\r", repectFile.Count);
-                    if (repectFile.Count > 3)
+                    showText = string.Format("文件重复: {0}个\r", repeatFile.Count);
+                    if (repeatFile.Count > 3)
                     {
-                        foreach (var filName in repectFile)
+                        foreach (var filePath in repeatFile)
                         {
-                            if (mirroCount == 3)
+                            if (shownCount == 3)
                             {
                                 break;
                             }
-                            dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                            showText = showText + (++mirroCount).ToString() + ": " + dir + "\r";
+                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                         showText += "......\r\r";
                     }
                     else
                     {
-                        foreach (var filName in repectFile)
+                        foreach (var filePath in repeatFile)
                         {
-                            dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                            showText = showText + (++mirroCount).ToString() + ": " + dir + "\r";
+                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                     }
 
@@ -608,37 +601,36 @@ namespace ElneTor.Views
 
                 if (ignoreFilesForDiff.Count > 0)
                 {
-                    mirroCount = 0;
-                    string tempTextReVal = string.Empty;
-                    tempTextReVal = string.Format("不被助手支持文件： {0}个\r", ignoreFilesForDiff.Count);
+                    shownCount = 0;
+                    string unsupportedText = string.Format("不被助手支持文件： {0}个\r", ignoreFilesForDiff.Count);
                     if (ignoreFilesForDiff.Count > 3)
                     {
-                        foreach (var filName in ignoreFilesForDiff)
+                        foreach (var filePath in ignoreFilesForDiff)
                         {
-                            if (mirroCount == 3)
+                            if (shownCount == 3)
                             {
                                 break;
                             }
-                            dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                            tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + dir + "\r";
+                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                         }
-                        tempTextReVal += "......\r\r";
+                        unsupportedText += "......\r\r";
                     }
                     else
                     {
-                        foreach (var filName in ignoreFilesForDiff)
+                        foreach (var filePath in ignoreFilesForDiff)
                         {
-                            dir = filName.Substring(filName.LastIndexOf("\\") + 1);
-                            tempTextReVal = tempTextReVal + (++mirroCount).ToString() + ": " + dir + "\r";
+                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                     }
                     if (!string.IsNullOrEmpty(showText))
                     {
-                        showText += tempTextReVal;
+                        showText += unsupportedText;
                     }
                     else
                     {
-                        showText = tempTextReVal;
+                        showText = unsupportedText;
                     }
                 }
 
@@ -703,7 +695,6 @@ namespace ElneTor.Views
             {
                 return;
             }
-            var dir = string.Empty;
             var shortName = string.Empty;
             try
             {
@@ -731,15 +722,14 @@ namespace ElneTor.Views
                 foreach (ListViewItem item in listView.Items)
                 {
                     var fileName = (item.Tag as string);
-                    dir = Path.GetDirectoryName(fileName);
                     shortName = Path.GetFileName(fileName);
                     var icon = IconUtil.GetFileIcon(fileName);
                     if (icon != null && !string.IsNullOrEmpty(shortName))
                     {
-                        var icon_transparency = new Icon(icon, new Size(32, 32));
-                        imgList.Images.Add(shortName, icon_transparency);
+                        var resizedIcon = new Icon(icon, new Size(32, 32));
+                        imgList.Images.Add(shortName, resizedIcon);
                         item.ImageKey = shortName;
-                        icon_transparency.Dispose();
+                        resizedIcon.Dispose();
                         icon.Dispose();
                     }
                 }

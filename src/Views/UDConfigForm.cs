@@ -54,13 +54,13 @@ namespace ElneTor.Views
         /// 以配置信息和数据源初始化UI界面
         /// </summary>
         /// <param name="config"></param>
-        /// <param name="connStr"></param>
-        public UDConfigForm(HelperConfig config, string connStr)
+        /// <param name="dbPath"></param>
+        public UDConfigForm(HelperConfig config, string dbPath)
         {
             this.InitializeComponent();
             this.Config = config;
             // Holds a database file path; btnModifyConfig_Click wraps it as "Data Source=...".
-            this.DbPath = connStr;
+            this.DbPath = dbPath;
         }
 
         private void UDConfigForm_Load(object sender, EventArgs e)

@@ -21,7 +21,6 @@ namespace ElneTor.FileDownload
             TaskInfo info = panel.UcTaskInfo;
             DownloadProgressListener progress = new DownloadProgressListener();
             progress.doSendMsg = msg => info.UDCount += (ulong)msg.size;
-            IDownloadProgressListener listener = progress;
 
             HttpWebResponse response = null;
             Stream stream = null;
@@ -66,7 +65,7 @@ namespace ElneTor.FileDownload
                 while (info.StatusId == HelperConfig.ExecutingStatusId && (nRead = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     fileStream.Write(buffer, 0, nRead);
-                    listener.OnDownloadSize(nRead);
+                    progress.OnDownloadSize(nRead);
                 }
 
                 if (info.UDCount == info.UDTotal)

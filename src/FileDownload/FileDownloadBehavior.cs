@@ -14,7 +14,7 @@ namespace ElneTor.FileDownload
         /// </summary>
         public abstract int DownloadFile(string fileUrl, string storagePath, string md5);
 
-        public abstract bool DownloadFile(string romatePath, string localPath);
+        public abstract bool DownloadFile(string remotePath, string localPath);
 
         /// <summary>
         /// 下载任务面板的文件,0为成功或被暂停

@@ -30,8 +30,8 @@ namespace ElneTor.FileDownload
             Socket clientSocket = null;
             IPAddress ipAddress = null;
             IPEndPoint iPEndPoint = null;
-            string UrlSend = string.Empty;
-            string QueryString = string.Empty;
+            string requestPath = string.Empty;
+            string requestText = string.Empty;
             FileStream fileStream = null;
 
             try
@@ -41,9 +41,9 @@ namespace ElneTor.FileDownload
                 iPEndPoint = new IPEndPoint(ipAddress, Convert.ToInt32(port));
                 clientSocket.Connect(iPEndPoint);
 
-                UrlSend = string.Format("/{0}/{1}",
+                requestPath = string.Format("/{0}/{1}",
                     baseUrl, fileUrl);
-                QueryString = string.Format(
+                requestText = string.Format(
 "GET {0} http/1.1\r\n" +
 "Host: http://{1}:{2}/{3}/{4}\r\n" +
 "User-Agent: Mozilla/5.0 (Windows NT 6.1; WOW64; rv:23.0) Gecko/20100101 Firefox/23.0\r\n" +
@@ -53,9 +53,9 @@ namespace ElneTor.FileDownload
 "Connection: keep-alive\r\n" +
 "Cache-Control: max-age=0\r\n" +
 "\r\n"
-                    , UrlSend, host, port, baseUrl, fileUrl);
+                    , requestPath, host, port, baseUrl, fileUrl);
 
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(QueryString);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(requestText);
 
                 int nTotalSize = bytes.Length;
                 int nHasSended = 0;
@@ -105,7 +105,6 @@ namespace ElneTor.FileDownload
 
             Byte[] btArray = new Byte[32 * 1024];
             long nTotalSize = 0;
-            long BeginOffset = 0;
             int nRead = 0;
             long nOldEndPoint = 0;
 
@@ -145,7 +144,7 @@ namespace ElneTor.FileDownload
                     return -1;
                 }
 
-                if (fileUrl.ToLower().StartsWith("https", StringComparison.OrdinalIgnoreCase))
+                if (fileUrl.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = CheckValidationResult;
 
@@ -172,7 +171,6 @@ namespace ElneTor.FileDownload
                     fileStream.SetLength(0);
                 }
                 stream = httpWebResponse.GetResponseStream();
-                long TotalSize = httpWebResponse.ContentLength;
 
                 while (stream != null && (nRead = stream.Read(btArray, 0, btArray.Length)) > 0)
                 {
@@ -219,7 +217,7 @@ namespace ElneTor.FileDownload
             return errors == System.Net.Security.SslPolicyErrors.None;
         }
 
-        public override bool DownloadFile(string romatePath, string localPath)
+        public override bool DownloadFile(string remotePath, string localPath)
         {
             bool bRet = true;
             FileStream fileStream = null;
@@ -233,17 +231,17 @@ namespace ElneTor.FileDownload
 
             try
             {
-                if (romatePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
+                if (remotePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = CheckValidationResult;
 
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
 
                     httpWebRequest.ProtocolVersion = HttpVersion.Version10;
                 }
                 else
                 {
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
                 }
 
                 httpWebRequest.Proxy = null;
@@ -258,7 +256,6 @@ namespace ElneTor.FileDownload
                 fileStream = new FileStream(localPath, FileMode.Create, FileAccess.Write);
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 stream = httpWebResponse.GetResponseStream();
-                long TotalSize = httpWebResponse.ContentLength;
 
                 while (stream != null && (nRead = stream.Read(btArray, 0, btArray.Length)) > 0)
                 {
@@ -268,7 +265,7 @@ namespace ElneTor.FileDownload
             }
             catch (Exception ex)
             {
-                InfoLog.write("DownloadFile发生异常1: " + ex.Message + "_" + romatePath, true);
+                InfoLog.write("DownloadFile发生异常1: " + ex.Message + "_" + remotePath, true);
                 bRet = false;
             }
             finally
@@ -457,9 +454,7 @@ namespace ElneTor.FileDownload
 
             if (lngFileSize > lngBigFileSize || panel.UcTaskInfo.UDTotal > (ulong)lngBigFileSize)
             {
-                DownloadUtil dl = new DownloadUtil();
-                nRet = dl.downloadEx(panel, ref errMsg);
-                return nRet;
+                return new DownloadUtil().downloadEx(panel, ref errMsg);
             }
 
             FileStream fileStream = null;
@@ -471,10 +466,6 @@ namespace ElneTor.FileDownload
             long nTotalSize = 0;
             int nRead = 0;
             long nOldEndPoint = 0;
-
-            DateTime oldTime = DateTime.Now;
-            DateTime newTime = DateTime.Now;
-            ManualResetEvent manual = new ManualResetEvent(false);
 
             try
             {
@@ -551,7 +542,6 @@ namespace ElneTor.FileDownload
                     panel.UcTaskInfo.UDTotal = Convert.ToUInt64(TotalSize);
                 }
 
-                DateTime _now = DateTime.Now;
                 while (stream != null && (nRead = stream.Read(btArray, 0, btArray.Length)) > 0 && panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId)
                 {
                     fileStream.Write(btArray, 0, nRead);
@@ -559,7 +549,6 @@ namespace ElneTor.FileDownload
                     panel.UcTaskInfo.UDCount += Convert.ToUInt64(nRead);
                     if (UpdateTaskInfo != null && nTotalSize / 1024 / 1024 / 3 > 0)//every 3M 
                     {
-                        _now = DateTime.Now;
                         nTotalSize = nTotalSize % (1024 * 1024 * 3);
                         UpdateTaskInfo(panel.UcTaskInfo);
                     }
@@ -614,7 +603,6 @@ namespace ElneTor.FileDownload
                 {
                     httpWebResponse.Close();
                 }
-                manual.Close();
             }
 
             return nRet;

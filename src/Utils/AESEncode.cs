@@ -38,7 +38,7 @@ namespace ElneTor.Utils
         public static string Decrypt(String toDecrypt, String key)
         {
             byte[] keyBytes = Encoding.UTF8.GetBytes(key);
-            byte[] toEncryptBytes = Convert.FromBase64String(toDecrypt);
+            byte[] toDecryptBytes = Convert.FromBase64String(toDecrypt);
 
             RijndaelManaged rDel = new RijndaelManaged();
             rDel.Key = keyBytes;
@@ -46,7 +46,7 @@ namespace ElneTor.Utils
             rDel.Padding = PaddingMode.PKCS7;
             ICryptoTransform cTransform = rDel.CreateDecryptor();
 
-            byte[] resultBytes = cTransform.TransformFinalBlock(toEncryptBytes, 0, toEncryptBytes.Length);
+            byte[] resultBytes = cTransform.TransformFinalBlock(toDecryptBytes, 0, toDecryptBytes.Length);
 
             return Encoding.UTF8.GetString(resultBytes);
         }

@@ -14,7 +14,7 @@ namespace ElneTor.Utils
         {
             if (resourceBytes == null || string.IsNullOrEmpty(resourcePath)) return 1;
             int nRet = 0;
-            string tempDir = string.Empty;
+            string tempFile = string.Empty;
             try
             {
                 if (!overwrite && File.Exists(resourcePath))
@@ -23,14 +23,14 @@ namespace ElneTor.Utils
                     throw new Exception("文件已存在");
                 }
 
-                tempDir = Path.GetTempPath();
-                tempDir += (tempDir.EndsWith(@"\") ? "" : @"\");
-                tempDir = tempDir + Guid.NewGuid().ToString() + ".zip";
-                if ((nRet = UseResource(resourceBytes, tempDir)) != 0)//使用资源文件到临时目录
+                tempFile = Path.GetTempPath();
+                tempFile += (tempFile.EndsWith(@"\") ? "" : @"\");
+                tempFile = tempFile + Guid.NewGuid().ToString() + ".zip";
+                if ((nRet = UseResource(resourceBytes, tempFile)) != 0)//使用资源文件到临时目录
                 {
                     throw new Exception("使用资源文件异常");
                 }
-                File.Copy(tempDir, resourcePath, overwrite);
+                File.Copy(tempFile, resourcePath, overwrite);
             }
             catch (Exception e)
             {
@@ -41,7 +41,7 @@ namespace ElneTor.Utils
             {
                 try
                 {
-                    File.Delete(tempDir);
+                    File.Delete(tempFile);
                 }
                 catch { }
             }

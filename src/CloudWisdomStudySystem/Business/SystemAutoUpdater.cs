@@ -50,12 +50,12 @@ namespace CloudWisdomStudySystem.Business
                 }
                 else
                 {
-                    string abc = FileUtil.ReadToEnd(tempFilePath);
-                    if (string.IsNullOrEmpty(abc))
+                    string versionJson = FileUtil.ReadToEnd(tempFilePath);
+                    if (string.IsNullOrEmpty(versionJson))
                     {
                         message = "版本信息文件内容为空";
                     }
-                    else if (SerializeUtils.Deserialize(abc, typeof(VersionInfo), ref serObj, ref message) == 0)
+                    else if (SerializeUtils.Deserialize(versionJson, typeof(VersionInfo), ref serObj, ref message) == 0)
                     {
                         updateInfo = serObj as VersionInfo;
                         if (VersionCompareUtil.CompareVersion(config.VersionCode, updateInfo.VersionCode) > 0)
@@ -81,9 +81,7 @@ namespace CloudWisdomStudySystem.Business
                             }
                             else
                             {
-                                Md5Check md5Check = new Md5Check();
-                                bool isvalid = md5Check.IsValidFile(tempFilePath, updateInfo.MD5);
-                                if (!isvalid)
+                                if (!new Md5Check().IsValidFile(tempFilePath, updateInfo.MD5))
                                 {
                                     if (fDownload.PerformDownload(httpUrlName, tempFilePath, updateInfo.MD5, config.UrlAppend) != 0)
                                     {

@@ -155,7 +155,7 @@ namespace ElneTor.Utils
             {
                 if (!dir.Exists) return;
                 DirectoryInfo d = dir;
-                string mulu = UpAndDown_Dir(Ddir);
+                string mulu = GetParentDir(Ddir);
                 // d is the same object as dir and is never null here, so only the else branch
                 // runs.
                 if (d == null)
@@ -196,13 +196,11 @@ namespace ElneTor.Utils
         }
 
 
-        public string UpAndDown_Dir(string dir)
+        public string GetParentDir(string dir)
         {
-            string mulu = "";
             // Returns the parent folder's full path. For a root such as "C:\\", GetParent returns
             // null and this throws.
-            mulu = Directory.GetParent(dir).FullName;
-            return mulu;
+            return Directory.GetParent(dir).FullName;
         }
 
         public void listFolders(System.Windows.Forms.ToolStripComboBox tscb)
@@ -219,8 +217,7 @@ namespace ElneTor.Utils
 
         public string Mpath()
         {
-            string path = AllPath;
-            return path;
+            return AllPath;
         }
         private FtpWebRequest reqFTP;
         /// <summary>
@@ -332,7 +329,6 @@ namespace ElneTor.Utils
         /// <returns></returns>
         public string[] GetFileList(string ftpServerIP, string ftpUserID, string ftpPassword)
         {
-            string[] downloadFiles;
             StringBuilder result = new StringBuilder();
             FtpWebRequest reqFTP;
             WebResponse response = null;
@@ -366,8 +362,7 @@ namespace ElneTor.Utils
             {
                 if (response != null)
                     response.Close();
-                downloadFiles = null;
-                return downloadFiles;
+                return null;
             }
         }
 
@@ -375,7 +370,6 @@ namespace ElneTor.Utils
         {
             if (path == null)
                 path = "";
-            string[] downloadFiles;
             if (path.Length == 0)
             {
                 StringBuilder result = new StringBuilder();
@@ -404,8 +398,7 @@ namespace ElneTor.Utils
                 }
                 catch
                 {
-                    downloadFiles = null;
-                    return downloadFiles;
+                    return null;
                 }
             }
             else
@@ -436,8 +429,7 @@ namespace ElneTor.Utils
                 }
                 catch 
                 {
-                    downloadFiles = null;
-                    return downloadFiles;
+                    return null;
                 }
             }
         }
@@ -446,8 +438,7 @@ namespace ElneTor.Utils
             string strqc = "";//不包括字符串中所有的空格
             foreach (char c in str)
             {
-                byte[] bytes = new byte[1];
-                bytes = System.Text.Encoding.ASCII.GetBytes(c.ToString());
+                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(c.ToString());
                 int n = bytes[0];
                 if (n != 32)
                 {
@@ -490,18 +481,18 @@ namespace ElneTor.Utils
 
             // Only the last URL segment is passed as the file name. GetFileSize uses just its Name
             // part and rebuilds the URI from the server, the path and the port.
-            long downloadSize = GetFileSize(info.RemoteFile.Substring(info.RemoteFile.LastIndexOf("/") + 1), 
+            long remoteSize = GetFileSize(info.RemoteFile.Substring(info.RemoteFile.LastIndexOf("/") + 1), 
                 ftpServerIP, ftpUserID, ftpPassword, path,port);
             // Resume rule: the remote size is taken as the number of bytes already sent. If the
             // remote copy is as large as the local file or larger, nothing is sent and false is
             // returned, so a finished upload and a failed one look the same to the caller.
             // GetFileSize returns 0 on any error, so a failed size query restarts from offset 0
             // with APPE appending after whatever is already there.
-            if (downloadSize >= totalSize)
+            if (remoteSize >= totalSize)
                 return false;
-            if (System.Convert.ToUInt64(downloadSize) != info.UDCount)
+            if (System.Convert.ToUInt64(remoteSize) != info.UDCount)
             {
-                info.UDCount = System.Convert.ToUInt64(downloadSize);
+                info.UDCount = System.Convert.ToUInt64(remoteSize);
             }           
             FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(new Uri(info.RemoteFile));
             request.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
@@ -522,7 +513,7 @@ namespace ElneTor.Utils
                 // Skips the bytes the server already holds so that APPE continues the file. For
                 // example, a 10,000-byte file with 4,096 bytes on the server resumes reading at
                 // offset 4096.
-                fs.Seek(downloadSize, SeekOrigin.Begin);
+                fs.Seek(remoteSize, SeekOrigin.Begin);
                 int contentLen = fs.Read(buff, 0, buffLength);
                 // The loop also stops as soon as the status leaves ExecutingStatusId. This is how
                 // a pause or cancel from elsewhere ends the transfer; the bytes already written
@@ -577,13 +568,13 @@ namespace ElneTor.Utils
 
             this.MakeDir(path, ftpServerIP, ftpUserID, ftpPassword, port);
 
-            long downloadSize = GetFileSize(panel.UcTaskInfo.RemoteFile.Substring(panel.UcTaskInfo.RemoteFile.LastIndexOf("/") + 1),
+            long remoteSize = GetFileSize(panel.UcTaskInfo.RemoteFile.Substring(panel.UcTaskInfo.RemoteFile.LastIndexOf("/") + 1),
                 ftpServerIP, ftpUserID, ftpPassword, path,port);
-            if (downloadSize >= totalSize)
+            if (remoteSize >= totalSize)
                 return false;
-            if (System.Convert.ToUInt64(downloadSize) != panel.UcTaskInfo.UDCount)
+            if (System.Convert.ToUInt64(remoteSize) != panel.UcTaskInfo.UDCount)
             {
-                panel.UcTaskInfo.UDCount = System.Convert.ToUInt64(downloadSize);
+                panel.UcTaskInfo.UDCount = System.Convert.ToUInt64(remoteSize);
             }       
             FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(new Uri(panel.UcTaskInfo.RemoteFile));
             request.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
@@ -599,7 +590,7 @@ namespace ElneTor.Utils
             {
                 fs = new FileStream(panel.UcTaskInfo.LocalFile, FileMode.Open, FileAccess.Read);
                 strm = request.GetRequestStream();
-                fs.Seek(downloadSize, SeekOrigin.Begin);
+                fs.Seek(remoteSize, SeekOrigin.Begin);
                 int contentLen = fs.Read(buff, 0, buffLength);
                 long udcount = 0;
                 while (contentLen != 0 && panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId)
@@ -809,7 +800,6 @@ namespace ElneTor.Utils
                 reqFtp.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
                 response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
-                long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -858,7 +848,7 @@ namespace ElneTor.Utils
                 if (File.Exists(filePath.EndsWith("\\") ? filePath + fileName : filePath + "\\" + fileName))
                 {
                     outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Append);
-                    outputStream.Seek(0, SeekOrigin.End); //直定文件指针
+                    outputStream.Seek(0, SeekOrigin.End); //指定文件指针
                     lStartPos = outputStream.Position;
                 }
                 else
@@ -879,7 +869,6 @@ namespace ElneTor.Utils
 
                 FtpWebResponse response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
-                long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -929,7 +918,7 @@ namespace ElneTor.Utils
                 if (File.Exists(filePath.EndsWith("\\") ? filePath + fileName : filePath + "\\" + fileName))
                 {
                     outputStream = new FileStream(filePath + "\\" + fileName, FileMode.Append);
-                    outputStream.Seek(0, SeekOrigin.End); //直定文件指针
+                    outputStream.Seek(0, SeekOrigin.End); //指定文件指针
                     lStartPos = outputStream.Position;
                 }
                 else
@@ -947,7 +936,6 @@ namespace ElneTor.Utils
 
                 FtpWebResponse response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
-                long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -994,7 +982,7 @@ namespace ElneTor.Utils
                 if (File.Exists(filePath))
                 {
                     outputStream = new FileStream(filePath, FileMode.Append);
-                    outputStream.Seek(0, SeekOrigin.End); //直定文件指针
+                    outputStream.Seek(0, SeekOrigin.End); //指定文件指针
                     lStartPos = outputStream.Position;
                 }
                 else
@@ -1073,7 +1061,7 @@ namespace ElneTor.Utils
                 if (File.Exists(panel.UcTaskInfo.RemoteFile))
                 {
                     outputStream = new FileStream(panel.UcTaskInfo.RemoteFile, FileMode.Append);
-                    outputStream.Seek(0, SeekOrigin.End); //直定文件指针
+                    outputStream.Seek(0, SeekOrigin.End); //指定文件指针
                     lStartPos = outputStream.Position;
                 }
                 else
@@ -1089,8 +1077,7 @@ namespace ElneTor.Utils
                 {
                     // Called with the URI taken from LocalFile, matching the swapped use of the
                     // fields described above.
-                    long cm = GetFileSize(panel.UcTaskInfo.LocalFile, ftpUserID, ftpPassword);
-                    panel.UcTaskInfo.UDTotal = System.Convert.ToUInt64(cm);
+                    panel.UcTaskInfo.UDTotal = System.Convert.ToUInt64(GetFileSize(panel.UcTaskInfo.LocalFile, ftpUserID, ftpPassword));
                 }
                 if (lStartPos != -1)
                 {
@@ -1103,7 +1090,6 @@ namespace ElneTor.Utils
 
                 response = (FtpWebResponse)reqFtp.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
-                long cl = response.ContentLength;
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -1352,7 +1338,6 @@ namespace ElneTor.Utils
         {
             if (path == null)
                 path = "";
-            string[] downloadFiles;
             StringBuilder result = new StringBuilder();
             FtpWebRequest reqFTP;
             try
@@ -1380,8 +1365,7 @@ namespace ElneTor.Utils
             }
             catch (Exception ex)
             {
-                downloadFiles = null;
-                return downloadFiles;
+                return null;
             }
         }
 

@@ -70,7 +70,7 @@ namespace ElneTor.Utils
                 //设置不使用代理
                 httpWebRequest.Proxy = null;
                 // Milliseconds, covering GetRequestStream and GetResponse; callers here pass 3 s
-                // to 60 s.
+                // to 300 s.
                 httpWebRequest.Timeout = nTimeOut;
                 //客户端代表自己类型，如何设定客户端如果不设定，默认没有此选项
                 httpWebRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/35.0.1916.153 Safari/537.36";
@@ -152,11 +152,11 @@ namespace ElneTor.Utils
 
         #region file download
         /// <summary>
-        /// Copies romatePath into localPath, overwriting an existing file. Returns true when the
+        /// Copies remotePath into localPath, overwriting an existing file. Returns true when the
         /// copy ends normally. On any exception it returns false and deletes the partly written
         /// file; only a failed delete is logged.
         /// </summary>
-        public static bool DownloadFile(string romatePath, string localPath, string cookie)
+        public static bool DownloadFile(string remotePath, string localPath, string cookie)
         {
             bool ret = true;
             
@@ -177,16 +177,16 @@ namespace ElneTor.Utils
             try
             {
                 /*创建request请求*/
-                if (romatePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
+                if (remotePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback =
                         new RemoteCertificateValidationCallback(CheckValidationResult); 
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
                     httpWebRequest.ProtocolVersion = HttpVersion.Version10;
                 }
                 else
                 {
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
                 }
                 if (!string.IsNullOrEmpty(cookie))
                 {
@@ -202,7 +202,6 @@ namespace ElneTor.Utils
                 // request still leaves a file for the cleanup below.
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse(); //获取响应 
                 fromStream =  httpWebResponse.GetResponseStream();//打开流
-                long totalDownloadedByte = httpWebResponse.ContentLength; //总共的字节数
 
                 //循环，如果读取完成，则BytesSize的值会等于0.
                 while (fromStream != null && (iCbSize = fromStream.Read(buff, 0, buff.Length)) > 0)
@@ -278,7 +277,6 @@ namespace ElneTor.Utils
                 // 0, which ends the loop.
                 do
                 {
-                    httpWebRequest = (HttpWebRequest)WebRequest.Create(ossInfoUrl);
                     if (ossInfoUrl.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                     {
                         ServicePointManager.ServerCertificateValidationCallback = 
@@ -317,8 +315,7 @@ namespace ElneTor.Utils
                         // check ossAccessKeyId too.
                         ossAccessKeyId = httpWebResponse.Headers["ID"];
                     }
-                } while (ret != 0 && 
-                    ret != 0);
+                } while (ret != 0);
             }
             catch (System.Exception ex)
             {
@@ -360,8 +357,7 @@ namespace ElneTor.Utils
             StringBuilder result = new StringBuilder();
             try
             {
-                Encoding encode = Encoding.GetEncoding("utf-8");
-                reader = new StreamReader(receiveStream, encode);
+                reader = new StreamReader(receiveStream, Encoding.GetEncoding("utf-8"));
                 int count;
                 while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
@@ -439,7 +435,7 @@ namespace ElneTor.Utils
             }
             int ret = 0;
             string content = string.Empty;
-            string contentTemplateXml = "task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
+            string contentTemplate = "task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
             string type = string.Empty;
             try
             {
@@ -476,7 +472,7 @@ namespace ElneTor.Utils
                 // the default "post", posts.
                 if (string.Compare(method, "get", ignoreCase: true) == 0)
                 {
-                    //1.URL牵连方式
+                    //1.URL拼接方式
                     if (confirmTaskFileInfo.IndexOf("?") == -1)
                     {
                         confirmTaskFileInfo += "?file_id=" + panel.UcTaskInfo.TaskUniqueId;
@@ -501,12 +497,11 @@ namespace ElneTor.Utils
                 else
                 {
                     //2.POST提交
-                    contentTemplateXml = @"task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
                     {
                         // Example: TaskUniqueId 12, TaskFileId 7, "a.txt", 100 bytes, finished
                         // gives
                         // "task_id=12&file_id=7&file_name=a&ext_name=txt&file_size=100&file_status=2".
-                        content = string.Format(contentTemplateXml, panel.UcTaskInfo.TaskUniqueId
+                        content = string.Format(contentTemplate, panel.UcTaskInfo.TaskUniqueId
                         , panel.UcTaskInfo.TaskFileId
                         , HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(0, panel.UcTaskInfo.TaskFileName.LastIndexOf(".")))
                         , HttpUtility.UrlEncode(panel.UcTaskInfo.TaskFileName.Substring(panel.UcTaskInfo.TaskFileName.LastIndexOf(".") + 1))
@@ -557,7 +552,7 @@ namespace ElneTor.Utils
             }
             int ret = 0;
             string content = string.Empty;
-            string contentTemplateXml = "task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
+            string contentTemplate = "task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
             string type = string.Empty;
             try
             {
@@ -590,7 +585,7 @@ namespace ElneTor.Utils
                 string retJson = string.Empty;
                 if (string.Compare(method, "get", ignoreCase: true) == 0)
                 {
-                    //1.URL牵连方式
+                    //1.URL拼接方式
                     if (confirmTaskFileInfo.IndexOf("?") == -1)
                     {
                         confirmTaskFileInfo += "?file_id=" + info.TaskUniqueId;
@@ -612,9 +607,8 @@ namespace ElneTor.Utils
                 else
                 {
                     //2.POST提交
-                    contentTemplateXml = @"task_id={0}&file_id={1}&file_name={2}&ext_name={3}&file_size={4}&file_status={5}";
                     {
-                        content = string.Format(contentTemplateXml, info.TaskUniqueId
+                        content = string.Format(contentTemplate, info.TaskUniqueId
                         , info.TaskFileId
                         , HttpUtility.UrlEncode(info.TaskFileName.Substring(0, info.TaskFileName.LastIndexOf(".")))
                         , HttpUtility.UrlEncode(info.TaskFileName.Substring(info.TaskFileName.LastIndexOf(".") + 1))
@@ -673,13 +667,11 @@ namespace ElneTor.Utils
             try
             {
                 string confirmStatusUrl = string.Empty;
-                double fileTotalSize = (int)info.UDTotal / 1024 / 1024;
                 // WebMessageEx gets no paramName, so this prefix is written here; the JSON after it
                 // is URL-encoded once it is complete.
                 jsonContent += "jsonStr=";
                 if (info.StatusId == HelperConfig.FinishedStatusId)
                 {
-                    confirmStatusUrl = string.Empty;
                     // Finished tasks report to ConfirmStatusInfo; the list-change branch uses
                     // ConfirmTaskFileInfo.
                     if (!info.ConfirmStatusInfo.StartsWith("https://"))
@@ -696,7 +688,7 @@ namespace ElneTor.Utils
                     // resInfoJson joins as another member, and the final brace is restored below.
                     // CallBackParams {"a":"1"}, file 7, "x.txt", 100 bytes give the JSON
                     // {"a":"1","resInfoJson":[{"file_id":"7","file_name":"x.txt","size":"100"}]}.
-                    jsonContent += string.Format("{0}", info.CallBackParams);
+                    jsonContent += info.CallBackParams;
                     //任务结束前添加请求参数resInfoJson
                     if (jsonContent.EndsWith("}"))
                     {
@@ -817,7 +809,7 @@ namespace ElneTor.Utils
             }
             int ret = 0;
             string content = string.Empty;
-            string contentTemplateXml = "task_id={0}&file_ids={1}";
+            string contentTemplate = "task_id={0}&file_ids={1}";
             try
             {
                 string confirmInjectionInfo = string.Empty;
@@ -832,9 +824,8 @@ namespace ElneTor.Utils
                 }
                 string retJson = string.Empty;
                 //POST提交
-                contentTemplateXml = @"task_id={0}&file_ids={1}";                
                 {
-                    content = string.Format(contentTemplateXml, info.TaskUniqueId
+                    content = string.Format(contentTemplate, info.TaskUniqueId
                     , file_ids);
                 }
                 InfoLog.write("提交新建上传任务信息, content: " + content);

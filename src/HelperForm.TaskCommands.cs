@@ -78,17 +78,16 @@ namespace ElneTor
                             }
                             else
                             {
-                                string fileName = string.Empty;
-                                fileName = Config.DownloadFileSavePath;
-                                if (!fileName.EndsWith("\\"))
+                                string bagFolder = Config.DownloadFileSavePath;
+                                if (!bagFolder.EndsWith("\\"))
                                 {
-                                    fileName += "\\";
+                                    bagFolder += "\\";
                                 }
                                 // Each task gets its own subfolder named after TaskFileName under
                                 // the configured save path.
-                                fileName += taskPanel.UcTaskInfo.TaskFileName;
+                                bagFolder += taskPanel.UcTaskInfo.TaskFileName;
 
-                                DirectoryInfo di = new DirectoryInfo(fileName);
+                                DirectoryInfo di = new DirectoryInfo(bagFolder);
                                 if (!di.Exists)
                                 {
                                     di.Create();
@@ -111,7 +110,6 @@ namespace ElneTor
                                         break;
                                     }
                                     allTitile.Add(titileSuffix);
-                                    titileSuffix = string.Empty;
                                 }
 
                                 // Duplicates would resolve to the same save path and overwrite
@@ -124,18 +122,18 @@ namespace ElneTor
 
                                 foreach (Bag info in bagList.res_list)
                                 {
-                                    info.save_path = fileName;
+                                    info.save_path = bagFolder;
                                     if (!string.IsNullOrEmpty(info.title))
                                     {
-                                        // Items with no title are saved under their file_id
-                                        // instead, with the same format extension.
                                         info.save_path = info.save_path.EndsWith("\\") ? info.save_path + info.title + "." + info.res_format : info.save_path +"\\" + info.title + "." + info.res_format;
                                     }
                                     else
                                     {
+                                        // Items with no title are saved under their file_id
+                                        // instead, with the same format extension.
                                         info.save_path = info.save_path.EndsWith("\\") ? info.save_path + info.file_id + "." + info.res_format : info.save_path + "\\" + info.file_id + "." + info.res_format;
                                     }
-                                    if (!IsPathInsideFolder(fileName, info.save_path))
+                                    if (!IsPathInsideFolder(bagFolder, info.save_path))
                                     {
                                         errMsg = "资源包内资源名称无效";
                                         InfoLog.write("资源包内资源名称无效: " + info.save_path, true);
@@ -241,8 +239,7 @@ namespace ElneTor
         {
             // Tab indexes used throughout are 0 uploading, 1 downloading, 2 upload records, 3
             // download records.
-            int selIndex = tabControl1.SelectedIndex;
-            switch (selIndex)
+            switch (tabControl1.SelectedIndex)
             {
                 case 0:
                     {
@@ -284,8 +281,7 @@ namespace ElneTor
 
         private void ResumeAll_Click(object sender, EventArgs e)
         {
-            int selIndex = tabControl1.SelectedIndex;
-            switch (selIndex)
+            switch (tabControl1.SelectedIndex)
             {
                 case 0:
                     {
@@ -458,20 +454,20 @@ namespace ElneTor
             bool bDownLoad = false;//是否为下载面板
             try
             {
-                string errStr = string.Empty;
+                string confirmText = string.Empty;
                 switch (tabControl1.SelectedIndex)
                 {
                     //上传的记录
                     case 2:
                         {
-                            // errStr stays empty on tabs other than the two record tabs.
-                            errStr = string.Format("您确认要将所有选择的{0}任务记录删除吗？", "上传");
+                            // confirmText stays empty on tabs other than the two record tabs.
+                            confirmText = string.Format("您确认要将所有选择的{0}任务记录删除吗？", "上传");
                         }
                         break;
                     //下载的记录
                     case 3:
                         {
-                            errStr = string.Format("您确认要将所有选择的{0}任务记录删除吗？", "下载");
+                            confirmText = string.Format("您确认要将所有选择的{0}任务记录删除吗？", "下载");
                             bDownLoad = true;
                         }
                         break;
@@ -479,7 +475,7 @@ namespace ElneTor
 
                 DsDeleteTaskForm deleteTaskForm = new DsDeleteTaskForm();
                 deleteTaskForm.DeleteTaskTitle = "";
-                deleteTaskForm.DeleteTaskText = errStr;
+                deleteTaskForm.DeleteTaskText = confirmText;
                 deleteTaskForm.ShowDeleteFile = bDownLoad;
                 deleteTaskForm.ShowDialog();
                 if (deleteTaskForm.DeleteTask)
@@ -518,8 +514,7 @@ namespace ElneTor
 
         private void 暂停所选ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            int selIndex = tabControl1.SelectedIndex;
-            switch (selIndex)
+            switch (tabControl1.SelectedIndex)
             {
                 case 0:
                     {

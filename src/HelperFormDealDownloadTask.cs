@@ -170,21 +170,21 @@ namespace ElneTor
                     else//题版任务
                     {
                         //查询本地信息，确定需要下载的资源包信息
-                        List<Bag> serverBags = new List<Bag>();
+                        List<Bag> savedBags = new List<Bag>();
                         // Without a resource info address the bag step is skipped. The task then
                         // falls through to the status checks below with its count unchanged.
                         if (string.IsNullOrEmpty(panel.UcTaskInfo.OssInfoUrl))
                         {
                             InfoLog.write("资源包信息获取接口异常", true);
                         }
-                        else if (SelectResourceBagInfos(DbPath, panel.UcTaskInfo.TaskFileUniqueId.ToString(), ref serverBags, ref errInfo) != 0)
+                        else if (SelectResourceBagInfos(DbPath, panel.UcTaskInfo.TaskFileUniqueId.ToString(), ref savedBags, ref errInfo) != 0)
                         {
                             InfoLog.write("读取数据库中资源包信息异常： " + panel.UcTaskInfo.TaskUniqueId + "_" + errInfo, true);
                         }
                         else
                         {
                             List<Bag> localFailedBags = new List<Bag>();
-                            foreach (var bagInfo in serverBags)
+                            foreach (var bagInfo in savedBags)
                             {
                                 // A bag counts as done only when it is marked "1" and its file
                                 // still exists. Anything else is queued again.
@@ -214,15 +214,15 @@ namespace ElneTor
                                 // Start the count at the bags already finished, so each successful
                                 // bag download adds one. For example, 10 bags with 3 failed gives
                                 // 7, and the task reaches UDTotal when all 3 succeed.
-                                panel.UcTaskInfo.UDCount = Convert.ToUInt64(serverBags.Count - localFailedBags.Count);
+                                panel.UcTaskInfo.UDCount = Convert.ToUInt64(savedBags.Count - localFailedBags.Count);
                                 foreach (var bag in localFailedBags)
                                 {
-                                    BagDealInfo bagInfo = new BagDealInfo();
-                                    bagInfo.TaskPanel = panel;
-                                    bagInfo.BagInfo = bag;
+                                    BagDealInfo bagDealInfo = new BagDealInfo();
+                                    bagDealInfo.TaskPanel = panel;
+                                    bagDealInfo.BagInfo = bag;
                                     // Each bag is handed to the bag work group as its own work
                                     // item, paired with the shared panel.
-                                    this._groupItemsDealDownloadBagTask.QueueWorkItem(this._cbDealDownloadBagTask, bagInfo);
+                                    this._groupItemsDealDownloadBagTask.QueueWorkItem(this._cbDealDownloadBagTask, bagDealInfo);
                                 }
                                 // Block this task thread until every queued bag item has finished,
                                 // so the completion check below sees the final count.
@@ -394,7 +394,7 @@ namespace ElneTor
                         string formatResponseMsg = string.Empty;
 
                         //循环开始......
-                        bool isDownloadServerUrlTotalGet = true;
+                        bool downloadUrlReady = true;
                         while (true)
                         {
                             // retryTimes is set to 1 on every pass. With the post-increment check,
@@ -415,38 +415,36 @@ namespace ElneTor
                                 }
                                 else if ((formatFileObj as FormatPaperInfo) != null)
                                 {
-                                    string remoteFilePoint = string.Empty;
+                                    string remoteFileUrl = string.Empty;
                                     // For a local server the decoded path is appended to LocalFile
                                     // with one slash between them. For cloud storage the decoded
                                     // value is used as it stands.
                                     if (!panel.UcTaskInfo.OssCloudOrFtp)
                                     {
-                                        remoteFilePoint = panel.UcTaskInfo.LocalFile; //当oss服务器为局域服务器时
-                                        if (!remoteFilePoint.EndsWith("/"))
-                                            remoteFilePoint += "/";
+                                        remoteFileUrl = panel.UcTaskInfo.LocalFile; //当oss服务器为局域服务器时
+                                        if (!remoteFileUrl.EndsWith("/"))
+                                            remoteFileUrl += "/";
                                     }
-                                    string urlEncoderStr = string.Empty;
-                                    urlEncoderStr = (formatFileObj as FormatPaperInfo).forUrlencoderUrl;
+                                    string urlEncoderStr = (formatFileObj as FormatPaperInfo).forUrlencoderUrl;
                                     // "waiting", in any letter case, means the server is still
                                     // preparing the file. Pause for 2 seconds and poll again.
                                     if (string.Compare(urlEncoderStr, "waiting", true) == 0)
                                     {
-                                        isDownloadServerUrlTotalGet = false;
+                                        downloadUrlReady = false;
                                         EventWaitFor.WaitOne(2 * 1000);
                                         panel.ErrMsg = "等待服务器返回格式化试卷下载地址";
                                     }
                                     else
                                     {
-                                        isDownloadServerUrlTotalGet = true;
+                                        downloadUrlReady = true;
                                         panel.ErrMsg = string.Empty;
                                         // The address arrives Base64-encoded UTF-8. Invalid Base64
                                         // throws, and the bag ends in the catch below, which logs it.
                                         if (!string.IsNullOrEmpty(urlEncoderStr))
-
                                             urlEncoderStr = Encoding.UTF8.GetString(Convert.FromBase64String(urlEncoderStr));
                                         // Drop a leading slash so the base that already ends with
                                         // "/" does not get a double slash.
-                                        remoteFilePoint += urlEncoderStr.StartsWith("/") ? urlEncoderStr.Substring(1) : urlEncoderStr;
+                                        remoteFileUrl += urlEncoderStr.StartsWith("/") ? urlEncoderStr.Substring(1) : urlEncoderStr;
 
                                         FileDownload.FileDownload download = new FileDownload.FileDownload();
                                         download.SetDownloadBehavior(new FileDownload.HttpDownload());
@@ -457,7 +455,7 @@ namespace ElneTor
                                             {
                                                 // This overload downloads straight from the address
                                                 // to the bag's save path.
-                                                if (0 == download.PerformDownload(remoteFilePoint, bagInfo.save_path, string.Empty, ""))
+                                                if (0 == download.PerformDownload(remoteFileUrl, bagInfo.save_path, string.Empty, ""))
                                                 {
                                                     panel.UcTaskInfo.UDCount += 1;
                                                     downloadBagSuccess = true;
@@ -486,7 +484,7 @@ namespace ElneTor
                                         {
                                             while (true)
                                             {
-                                                if (0 == download.PerformDownload(remoteFilePoint, bagInfo.save_path, string.Empty, ""))
+                                                if (0 == download.PerformDownload(remoteFileUrl, bagInfo.save_path, string.Empty, ""))
                                                 {
                                                     panel.UcTaskInfo.UDCount += 1;
                                                     downloadBagSuccess = true;
@@ -518,7 +516,7 @@ namespace ElneTor
                             }
                             // Only the "waiting" reply loops again, and ExitDealingWithStatus ends
                             // that polling. Every other outcome leaves after one pass.
-                            if (!isDownloadServerUrlTotalGet && !ExitDealingWithStatus)
+                            if (!downloadUrlReady && !ExitDealingWithStatus)
                                 continue;
                             break;
                         }
@@ -560,7 +558,7 @@ namespace ElneTor
                     task.StatusId = taskStatusId;
                     task.StatusDiscription = "未开始上传";
                     // A new id is made only for upload tasks that arrive without one.
-                    if ((string.IsNullOrEmpty(task.TaskUniqueId) && task.UploadOrDownload) && task.UploadOrDownload) //个人信息任务
+                    if (string.IsNullOrEmpty(task.TaskUniqueId) && task.UploadOrDownload) //个人信息任务
                         task.TaskUniqueId = Guid.NewGuid().ToString().ToUpper();
                 }
                 else
@@ -572,8 +570,8 @@ namespace ElneTor
                 string extension = string.Empty;
                 long fileSize = 0;
                 string errMsg = string.Empty;
-                object ossInfoObj = null;
-                FileInfo fileInfoInterface = null;
+                object uploadInfoObj = null;
+                FileInfo localFileInfo = null;
                 if (task.UploadOrDownload)
                 {
                     if (!File.Exists(task.LocalFile))
@@ -584,10 +582,10 @@ namespace ElneTor
                     {
                         throw new Exception("获取任务文件信息异常");
                     }
-                    fileInfoInterface = new FileInfo(task.LocalFile);
-                    extension = fileInfoInterface.Extension;
-                    taskfileName = fileInfoInterface.Name;
-                    fileSize = fileInfoInterface.Length;
+                    localFileInfo = new FileInfo(task.LocalFile);
+                    extension = localFileInfo.Extension;
+                    taskfileName = localFileInfo.Name;
+                    fileSize = localFileInfo.Length;
                     // For an upload the total is the file size in bytes. A download starts with a
                     // total of 0.
                     task.UDTotal = Convert.ToUInt64(fileSize);
@@ -601,9 +599,7 @@ namespace ElneTor
                         extension = task.TaskFileName.Substring(task.TaskFileName.LastIndexOf("."));
                     else
                         extension = "";
-                    taskfileName = task.TaskFileName;
                     task.UDTotal = 0;
-                    task.TaskFileName = taskfileName;
                 }
                 string jsonInfoPost = string.Empty;
                 if (task.UploadOrDownload)
@@ -649,18 +645,17 @@ namespace ElneTor
                         else  //局域服务器
                         {
                             //解密用户信息
-                            string userInfoPasswd = string.Empty;
                             // The local server details come from the encrypted user info,
                             // decrypted and then parsed as JSON.
-                            userInfoPasswd = AESEncode.Decrypt(task.UserInfoCrypted, "YOUR-16-CHAR-KEY");
+                            string decryptedUserInfo = AESEncode.Decrypt(task.UserInfoCrypted, "YOUR-16-CHAR-KEY");
                             UploadInfo uploadInfo = null;
-                            if (SerializeUtils.Deserialize(userInfoPasswd, typeof(UploadInfo), ref ossInfoObj, ref errMsg) != 0)
+                            if (SerializeUtils.Deserialize(decryptedUserInfo, typeof(UploadInfo), ref uploadInfoObj, ref errMsg) != 0)
                             {
                                 throw new Exception("序列化信息出错: " + errMsg);
                             }
                             else
                             {
-                                uploadInfo = ossInfoObj as UploadInfo;
+                                uploadInfo = uploadInfoObj as UploadInfo;
                                 if (string.IsNullOrEmpty(uploadInfo.Upload_ip))
                                 {
                                     throw new Exception("局域信息ip为空");
@@ -676,12 +671,12 @@ namespace ElneTor
                     }
                     else
                     {
-                        string dirRegVal = Config.DownloadFileSavePath;
-                        dirRegVal = dirRegVal.EndsWith("\\") ? dirRegVal : dirRegVal + "\\";
-                        string downFullFilePath = dirRegVal + task.TaskFileName;
+                        string saveDir = Config.DownloadFileSavePath;
+                        saveDir = saveDir.EndsWith("\\") ? saveDir : saveDir + "\\";
+                        string downFullFilePath = saveDir + task.TaskFileName;
                         // The resolved file path must stay inside the save directory. This rejects
                         // names such as "..\x" that would resolve outside it.
-                        string dirFullPath = Path.GetFullPath(dirRegVal);
+                        string dirFullPath = Path.GetFullPath(saveDir);
                         if (!Path.GetFullPath(downFullFilePath).StartsWith(dirFullPath, StringComparison.OrdinalIgnoreCase))
                             throw new Exception("任务文件名异常: " + task.TaskFileName);
                         if (!string.IsNullOrWhiteSpace(task.TaskUniqueId)) //批量下载任务
@@ -693,7 +688,7 @@ namespace ElneTor
                             task.RemoteFile = downFullFilePath;
                             // Only tasks without a unique id get an empty placeholder file at the
                             // target path. Failure to create it is ignored.
-                            if (string.IsNullOrEmpty((task.TaskUniqueId))) //只会在一个方面产生远端文件
+                            if (string.IsNullOrEmpty(task.TaskUniqueId)) //只会在一个方面产生远端文件
                             {
                                 FileInfo fileTemp = null;
                                 FileStream streamTemp = null;
@@ -778,7 +773,7 @@ namespace ElneTor
 
         private void toolStripLabel1_Click(object sender, EventArgs e)
         {
-            bool flagWindow = false;
+            bool isDownloadRecordTab = false;
             try
             {
                 string warnInfo = string.Empty;
@@ -792,10 +787,10 @@ namespace ElneTor
                         break;
                     case 3:
                         warnInfo = string.Format("您确认要将已完成的{0}任务记录清空吗？", "下载");
-                        flagWindow = true;
+                        isDownloadRecordTab = true;
                         break;
                 }
-                if (!flagWindow)
+                if (!isDownloadRecordTab)
                 {
                     if (DialogResult.Yes == MessageBox.Show(warnInfo, "提示", MessageBoxButtons.YesNo))
                     {

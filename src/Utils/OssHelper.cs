@@ -294,9 +294,7 @@ namespace ElneTor.Utils
                 try
                 {
                     Stream receiveStream0 = e.Response.GetResponseStream();
-                    string info = this.get_httpResult(receiveStream0);
-
-                    errMsg = info;
+                    errMsg = this.get_httpResult(receiveStream0);
                 }
                 catch (Exception ex)
                 {
@@ -380,14 +378,14 @@ namespace ElneTor.Utils
                         string policy = "{method:\"PUT\n\napplication/octet-stream\n\",signature_list:[{file_name:\"" + targetObject.Substring(targetObject.LastIndexOf("/") + 1) + "\",key:\"\n/" + BucketName + "/" + targetObject + "\",}]}";
                         string infoReturn = string.Empty;
                         result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
-                        SignatureReturn retrunSignInfo = null;
-                        if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
+                        SignatureReturn signInfo = null;
+                        if (GetSignatureInfos(infoReturn, ref signInfo) != 0)
                         {
                             result = 4;
                         }
                         else
                         {
-                            foreach (Signature sign in retrunSignInfo.SignatureList)
+                            foreach (Signature sign in signInfo.SignatureList)
                             {
                                 signature = sign.SignatureDetail;
                                 signatureTime = sign.Date_Time;
@@ -575,8 +573,7 @@ namespace ElneTor.Utils
 
                 m.Position = 0;
 
-                object obj = ser.ReadObject(m);
-                signReturn = (SignatureReturn)obj;
+                signReturn = (SignatureReturn)ser.ReadObject(m);
 
                 InfoLog.write("获取服务器信息==>获取签名信息成功", true);
             }
@@ -800,10 +797,6 @@ namespace ElneTor.Utils
                     el.AppendChild(elETag);
 
                     root.AppendChild(el);
-                    MemoryStream MS1 = new MemoryStream();
-                    XmlTextWriter XTW1 = new XmlTextWriter(MS1, Encoding.UTF8);
-                    XTW1.Formatting = System.Xml.Formatting.Indented;
-                    d.Save(XTW1);
                 }
             }
 
@@ -843,8 +836,6 @@ namespace ElneTor.Utils
             string requestURL = String.Format("http://{0}.{1}/{2}?{3}", this._bucketName, this._host, targetObject, ossInfo);
 
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(requestURL);
-
-            string timeStr = DateTime.Now.ToString();
 
             request.KeepAlive = false;
             request.Method = "POST";
@@ -908,8 +899,6 @@ namespace ElneTor.Utils
 
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(requestURL);
 
-            string timeStr = DateTime.Now.ToString();
-
             request.KeepAlive = false;
             request.Method = "POST";
             request.ContentType = this.contentType;
@@ -927,14 +916,14 @@ namespace ElneTor.Utils
                 string policy = "{method:\"POST\n\napplication/octet-stream\n\",signature_list:[{file_name:\"" + targetObject.Substring(targetObject.LastIndexOf("/") + 1) + "\",key:\"\n/" + BucketName + "/" + targetObject + "?uploads\",}]}";
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
-                SignatureReturn retrunSignInfo = null;
-                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
+                SignatureReturn signInfo = null;
+                if (GetSignatureInfos(infoReturn, ref signInfo) != 0)
                 {
                     result = 4;
                 }
                 else
                 {
-                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    foreach (Signature sign in signInfo.SignatureList)
                     {
                         signature = sign.SignatureDetail;
                         signatureTime = sign.Date_Time;
@@ -989,15 +978,13 @@ namespace ElneTor.Utils
             return strReturn;
         }
 
-        //upload part file to s3
+        //upload part file to oss
         public bool uploadPartEx(string localFile, string targetObject, string uploadID, int partNum, long startPos, long endPos, ref string ETag, ref string errMsg)
         {
-            string xAMZDate = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
-
-            string timeStr = DateTime.Now.ToString();
+            string rangeHeader = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
 
             string policy_prefix = String.Format("PUT\n{0}\n{1}\n", "", this.contentType);
-            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", xAMZDate, this._bucketName, targetObject, partNum + 1, uploadID);
+            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", rangeHeader, this._bucketName, targetObject, partNum + 1, uploadID);
 
             string signatureTime = "";
             string signature = string.Empty;
@@ -1019,7 +1006,7 @@ namespace ElneTor.Utils
             request.ContentType = this.contentType;
 
             request.Date = DateTime.Parse(signatureTime);
-            request.Headers.Add(xAMZDate);
+            request.Headers.Add(rangeHeader);
             request.Headers.Add("Authorization:OSS " + this.OSSAccessKeyId + ":" + signature);
 
             Stream reqStream = request.GetRequestStream();
@@ -1029,7 +1016,7 @@ namespace ElneTor.Utils
             byte[] buffer = new Byte[bufferLength];
 
             fs.Position = startPos;
-            long bytesRead = 0; ;
+            long bytesRead = 0;
             do
             {
                 bytesRead = fs.Read(buffer, 0, bufferLength);
@@ -1055,9 +1042,7 @@ namespace ElneTor.Utils
                 if (e.Response != null)
                 {
                     Stream receiveStream0 = e.Response.GetResponseStream();
-                    string info = this.get_httpResult(receiveStream0);
-
-                    errMsg = info;
+                    errMsg = this.get_httpResult(receiveStream0);
                 }
                 return false;
             }
@@ -1079,12 +1064,10 @@ namespace ElneTor.Utils
         /// </summary>
         public bool uploadPart(ref UcTaskPanel panel, string targetObject, string uploadID, int partNum, long startPos, long endPos, ref string ETag, ref string errMsg)
         {
-            string xAMZDate = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
-
-            string timeStr = DateTime.Now.ToString();
+            string rangeHeader = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
 
             string policy_prefix = String.Format("PUT\n{0}\n{1}\n", "", this.contentType);
-            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", xAMZDate, this._bucketName, targetObject, partNum + 1, uploadID);
+            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", rangeHeader, this._bucketName, targetObject, partNum + 1, uploadID);
 
             string signatureTime = "";
             string signature = string.Empty;
@@ -1116,25 +1099,24 @@ namespace ElneTor.Utils
 
             long readSum = 0;
 
-            bool breadCone = false;
+            bool countRolledBack = false;
             try
             {
                 request = (HttpWebRequest)HttpWebRequest.Create(requestURL);
-                string timeStr1 = DateTime.Now.ToString();
 
                 request.KeepAlive = false;
                 request.Method = "PUT";
                 request.ContentType = this.contentType;
 
                 request.Date = DateTime.Parse(signatureTime);
-                request.Headers.Add(xAMZDate);
+                request.Headers.Add(rangeHeader);
                 request.Headers.Add("Authorization:OSS " + this.OSSAccessKeyId + ":" + signature);
 
                 reqStream = request.GetRequestStream();
 
                 if (!panel.Connected)
                 {
-                    panel.Connected = !panel.Connected;
+                    panel.Connected = true;
                     if (panel.deleUpdateConnMsg != null)
                     {
                         panel.deleUpdateConnMsg.BeginInvoke("已建立连接……", null, null);
@@ -1148,7 +1130,7 @@ namespace ElneTor.Utils
 
 
                 fs.Position = startPos;
-                long bytesRead = 0; ;
+                long bytesRead = 0;
                 do
                 {
                     bytesRead = fs.Read(buffer, 0, bufferLength);
@@ -1167,10 +1149,10 @@ namespace ElneTor.Utils
             }
             catch (System.Net.WebException ex)
             {
-                if (!breadCone)
+                if (!countRolledBack)
                 {
                     panel.UcTaskInfo.UDCount -= (ulong)readSum;
-                    breadCone = !breadCone;
+                    countRolledBack = true;
                 }
                 InfoLog.write("上传文件: " + ex.Message, true);
                 errMsg = "网络异常,请稍后重试";
@@ -1202,7 +1184,7 @@ namespace ElneTor.Utils
             // 分片未完整写入(暂停或读写异常)时不提交,以免残缺的分片被记为已上传
             if (readSum != endPos - startPos + 1)
             {
-                if (!breadCone)
+                if (!countRolledBack)
                 {
                     panel.UcTaskInfo.UDCount -= (ulong)readSum;
                 }
@@ -1219,11 +1201,11 @@ namespace ElneTor.Utils
             {
                 try
                 {
-                    if (!breadCone)
+                    if (!countRolledBack)
                     {
                         panel.UcTaskInfo.UDCount -= (ulong)readSum;
 
-                        breadCone = !breadCone;
+                        countRolledBack = true;
                     }
                     Stream receiveStream0 = e.Response.GetResponseStream();
                     string info = this.get_httpResult(receiveStream0);
@@ -1257,10 +1239,10 @@ namespace ElneTor.Utils
         {
             try
             {
-                string xAMZDate = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
+                string rangeHeader = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
 
                 string policy_prefix = String.Format("PUT\n{0}\n{1}\n", "", this.contentType);
-                string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", xAMZDate, this._bucketName, targetObject, partNum + 1, uploadID);
+                string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", rangeHeader, this._bucketName, targetObject, partNum + 1, uploadID);
 
                 string signatureTime = "";
                 string signature = string.Empty;
@@ -1279,28 +1261,25 @@ namespace ElneTor.Utils
 
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(requestURL);
 
-                string timeStr = DateTime.Now.ToString();
-
                 request.KeepAlive = false;
                 request.Method = "PUT";
                 request.ContentType = this.contentType;
 
                 request.Date = DateTime.Parse(signatureTime);
-                request.Headers.Add(xAMZDate);
+                request.Headers.Add(rangeHeader);
                 request.Headers.Add("Authorization:OSS " + this.OSSAccessKeyId + ":" + signature);
 
                 Stream reqStream = request.GetRequestStream();
                 FileStream fs = new FileStream(localFile, FileMode.Open, FileAccess.Read);
-                long fSize = fs.Length;
                 int bufferLength = 1048576; //bytes
                 byte[] buffer = new Byte[bufferLength];
 
                 fs.Position = startPos;
-                long bytesRead = 0; ;
+                long bytesRead = 0;
                 do
                 {
 
-                    bytesRead = (int)fs.Read(buffer, 0, bufferLength);
+                    bytesRead = fs.Read(buffer, 0, bufferLength);
                     if (fs.Position > endPos)
                     {
                         reqStream.Write(buffer, 0, (int)bytesRead);
@@ -1313,9 +1292,7 @@ namespace ElneTor.Utils
                 fs.Close();
                 reqStream.Close();
 
-                DateTime date_start = DateTime.Now;
                 HttpWebResponse res;
-                string uploadInfo;
                 try
                 {
                     res = request.GetResponse() as HttpWebResponse;
@@ -1324,14 +1301,10 @@ namespace ElneTor.Utils
                 catch (WebException e)
                 {
                     InfoLog.write("uploadPart发生异常: " + e.Message, true);
-                    uploadInfo = "web.GetResponse失败";
-
-                    errMsg = uploadInfo;
+                    errMsg = "web.GetResponse失败";
                     return false;
                 }
 
-                TimeSpan date_lap = DateTime.Now - date_start;
-                double a = date_lap.TotalSeconds;
                 ETag = res.Headers.Get("ETag");
                 res.Close();
 
@@ -1366,14 +1339,14 @@ namespace ElneTor.Utils
                 string policy = "{method:\"POST\n\napplication/octet-stream\n\",signature_list:[{file_name:\"" + targetObject.Substring(targetObject.LastIndexOf("/") + 1) + "\",key:\"" + policy_suffix + "\",}]}";
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
-                SignatureReturn retrunSignInfo = null;
-                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
+                SignatureReturn signInfo = null;
+                if (GetSignatureInfos(infoReturn, ref signInfo) != 0)
                 {
                     result = 4;
                 }
                 else
                 {
-                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    foreach (Signature sign in signInfo.SignatureList)
                     {
                         signature = sign.SignatureDetail;
                         signatureTime = sign.Date_Time;
@@ -1401,7 +1374,6 @@ namespace ElneTor.Utils
                 request.Timeout = 30000;
                 request.UserAgent = "User-Agent: Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)";
                 request.Accept = "*/*";
-                string timeStr = DateTime.Now.ToString();
 
                 request.KeepAlive = false;
                 request.Date = DateTime.Parse(signatureTime);
@@ -1481,7 +1453,7 @@ namespace ElneTor.Utils
 
         private String getTextFromXml(String xmlStr, string nodePath)
         {
-            String tf = "";
+            String text = "";
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xmlStr);
 
@@ -1490,14 +1462,14 @@ namespace ElneTor.Utils
             if (nodeList.Count > 0)
             {
                 XmlNode node = nodeList[0];
-                tf = node.InnerText;
+                text = node.InnerText;
             }
             else
             {
                 return "";
             }
 
-            return tf;
+            return text;
         }
 
         private String get_httpResult(Stream receiveStream)
@@ -1535,18 +1507,15 @@ namespace ElneTor.Utils
         {
 
             int result = 0;
-            string uuid = Guid.NewGuid().ToString("N");
 
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             Stream receiveStream = null;
-            string signature = string.Empty;
             string bucketInfo = string.Empty;
             string[] arrayBucket = null;
 
             try
             {
-                request = (HttpWebRequest)HttpWebRequest.Create(this.OssInfoURL);
                 if (this.OssInfoURL.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
@@ -1569,7 +1538,7 @@ namespace ElneTor.Utils
                 response = request.GetResponse() as HttpWebResponse;
 
                 receiveStream = response.GetResponseStream();
-                string resultInfo = this.get_httpResult(receiveStream);
+                this.get_httpResult(receiveStream);
 
                 this.OSSAccessKeyId = response.Headers["ID"];
                 bucketInfo = response.Headers["bucket"];
@@ -1609,8 +1578,6 @@ namespace ElneTor.Utils
 
         private string get_assign(string policy_head, string policy_foot, ref string signatureTime, bool isUtf8 = false)
         {
-            string uuid = Guid.NewGuid().ToString("N");
-
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             Stream reqStream = null;
@@ -1681,8 +1648,6 @@ namespace ElneTor.Utils
 
         private int get_assignEx(string policy_head, string policy_foot, ref string signature, ref string signatureTime, ref string errMsg, bool isUtf8 = false)
         {
-            string uuid = Guid.NewGuid().ToString("N");
-
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             Stream reqStream = null;
@@ -1771,17 +1736,8 @@ namespace ElneTor.Utils
             if (!isUtf8)
             {
                 Encoding asciiEncoding = Encoding.GetEncoding("ASCII");
-                Encoding utFiveEncoding = Encoding.GetEncoding("UTF-8");
-                strFrom = Encoding.Convert(asciiEncoding, utFiveEncoding, Encoding.Default.GetBytes(policy));
-
-                StringBuilder sb = new StringBuilder();
-
-                foreach (byte b in strFrom)
-                {
-                    sb.Append(Convert.ToString(b, 16) + " ");
-                }
-
-                string strResult = Encoding.Default.GetString(strFrom);
+                Encoding utf8Encoding = Encoding.GetEncoding("UTF-8");
+                strFrom = Encoding.Convert(asciiEncoding, utf8Encoding, Encoding.Default.GetBytes(policy));
             }
             else
             {
@@ -1793,15 +1749,11 @@ namespace ElneTor.Utils
             hmacsha1.Key = Encoding.Default.GetBytes(secret_access_key);
             MemoryStream stream = new MemoryStream(strFrom);
             byte[] dataBuffer = hmacsha1.ComputeHash(stream);
-            string signature = Convert.ToBase64String(dataBuffer, Base64FormattingOptions.InsertLineBreaks);
-
-            return signature;
+            return Convert.ToBase64String(dataBuffer, Base64FormattingOptions.InsertLineBreaks);
         }
 
         private int get_assign(string policy_head, string policy_foot, ref string signature, ref string signatureTime, ref string errMsg, bool isUtf8 = false)
         {
-            string uuid = Guid.NewGuid().ToString("N");
-
             HttpWebRequest request = null;
             HttpWebResponse response = null;
             Stream reqStream = null;
@@ -1948,7 +1900,6 @@ namespace ElneTor.Utils
 
 
                 //* 提交Post数据
-                buffer = Encoding.UTF8.GetBytes(signatureContent);
                 buffer = Encoding.UTF8.GetBytes(signatureContent);
 
                 if (useGzip)
@@ -2141,12 +2092,10 @@ namespace ElneTor.Utils
         /// </summary>
         public bool uploadPartByThread(ref UcTaskPanel panel, string targetObject, string uploadID, int partNum, long startPos, long endPos, ref string ETag, ref string errMsg, ref long nTotalCount)
         {
-            string xAMZDate = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
-
-            string timeStr = DateTime.Now.ToString();
+            string rangeHeader = string.Format("x-oss-copy-source-range:bytes={0}-{1}", startPos, endPos);
 
             string policy_prefix = String.Format("PUT\n{0}\n{1}\n", "", this.contentType);
-            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", xAMZDate, this._bucketName, targetObject, partNum + 1, uploadID);
+            string policy_suffix = String.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", rangeHeader, this._bucketName, targetObject, partNum + 1, uploadID);
 
             string signatureTime = "";
             string signature = string.Empty;
@@ -2158,14 +2107,14 @@ namespace ElneTor.Utils
                 string policy = "{method:\"PUT\n\napplication/octet-stream\n\",signature_list:[{file_name:\"" + targetObject.Substring(targetObject.LastIndexOf("/") + 1) + "\",key:\"" + policy_suffix + "\",}]}";
                 string infoReturn = string.Empty;
                 result = this.get_assign(policy, ref infoReturn, ref errMsg, true, false);
-                SignatureReturn retrunSignInfo = null;
-                if (GetSignatureInfos(infoReturn, ref retrunSignInfo) != 0)
+                SignatureReturn signInfo = null;
+                if (GetSignatureInfos(infoReturn, ref signInfo) != 0)
                 {
                     result = 4;
                 }
                 else
                 {
-                    foreach (Signature sign in retrunSignInfo.SignatureList)
+                    foreach (Signature sign in signInfo.SignatureList)
                     {
                         signature = sign.SignatureDetail;
                         signatureTime = sign.Date_Time;
@@ -2198,27 +2147,24 @@ namespace ElneTor.Utils
             Stream reqStream = null;
             FileStream fs = null;
 
-            ManualResetEvent eventToSignal = new ManualResetEvent(false);
-
             try
             {
 
                 request = (HttpWebRequest)HttpWebRequest.Create(requestURL);
-                string timeStr1 = DateTime.Now.ToString();
 
                 request.KeepAlive = false;
                 request.Method = "PUT";
                 request.ContentType = contentType;
 
                 request.Date = DateTime.Parse(signatureTime);
-                request.Headers.Add(xAMZDate);
+                request.Headers.Add(rangeHeader);
                 request.Headers.Add("Authorization:OSS " + OSSAccessKeyId + ":" + signature);
 
                 reqStream = request.GetRequestStream();
 
                 if (!panel.Connected)
                 {
-                    panel.Connected = !panel.Connected;
+                    panel.Connected = true;
                     if (panel.deleUpdateConnMsg != null)
                     {
                         panel.deleUpdateConnMsg.BeginInvoke("已建立连接……", null, null);
@@ -2465,12 +2411,12 @@ namespace ElneTor.Utils
 
             }
 
-            bool isTimeOut = false;
+            bool isIdle = false;
             do
             {
-                isTimeOut = _smartThreadPool.WaitForIdle(500);
+                isIdle = _smartThreadPool.WaitForIdle(500);
             }
-            while (panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId && !isTimeOut);
+            while (panel.UcTaskInfo.StatusId == HelperConfig.ExecutingStatusId && !isIdle);
 
 
             if (panel.UcTaskInfo.StatusId == HelperConfig.PausingStatusId)
@@ -2478,7 +2424,7 @@ namespace ElneTor.Utils
                 _smartThreadPool.Cancel(true);
             }
 
-            bool hasException = true;
+            bool allPartsSucceeded = true;
             foreach (var uResult in ulList)
             {
                 try
@@ -2486,7 +2432,7 @@ namespace ElneTor.Utils
                     UploadSuccessInfo successInfo = uResult.GetResult() as UploadSuccessInfo;
                     if (!successInfo.Succeded)
                     {
-                        hasException = false;
+                        allPartsSucceeded = false;
                         continue;
                     }
 
@@ -2503,10 +2449,10 @@ namespace ElneTor.Utils
                 }
                 catch
                 {
-                    hasException = false;
+                    allPartsSucceeded = false;
                 }
             }
-            if (hasException)
+            if (allPartsSucceeded)
             {
                 XmlNodeList preUploadedPartList = d.SelectNodes("/CompleteMultipartUpload/Part");
                 bool bYes = false;

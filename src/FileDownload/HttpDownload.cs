@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.IO;
 using ElneTor.Entities;
-using System.Threading;
 
 namespace ElneTor.FileDownload
 {

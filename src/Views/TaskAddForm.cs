@@ -583,7 +583,7 @@ namespace ElneTor.Views
                             {
                                 break;
                             }
-                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            var name = Path.GetFileName(filePath);
                             showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                         showText += "......\r\r";
@@ -592,7 +592,7 @@ namespace ElneTor.Views
                     {
                         foreach (var filePath in repeatFile)
                         {
-                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            var name = Path.GetFileName(filePath);
                             showText = showText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                     }
@@ -611,7 +611,7 @@ namespace ElneTor.Views
                             {
                                 break;
                             }
-                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            var name = Path.GetFileName(filePath);
                             unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                         unsupportedText += "......\r\r";
@@ -620,7 +620,7 @@ namespace ElneTor.Views
                     {
                         foreach (var filePath in ignoreFilesForDiff)
                         {
-                            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                            var name = Path.GetFileName(filePath);
                             unsupportedText = unsupportedText + (++shownCount).ToString() + ": " + name + "\r";
                         }
                     }
